@@ -1,0 +1,11 @@
+namespace VALNEVIK.Huxley.DataUpgrader
+{
+    public interface IUpgrader
+    {
+        void Upgrade(long version = 0);
+
+        long GetCurrentDbVersion();
+
+        long[] GetAvailableUpgradeVersions();
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+using FluentMigrator;
+using JetBrains.Annotations;
+using VALNEVIK.Huxley.DataUpgrader.Framework;
+
+namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0103
+{
+    [Migration(0103)]
+    [UsedImplicitly]
+    public class V103Upgrade : VersionUpgrade
+    {
+        protected override void AddNewSchema()
+        {
+            ModifyDbVersionInfoTable();
+        }
+
+        protected override void AlterData()
+        {
+            Task.Add(UpdateUserPreferencesToUseInternetHelp);
+        }
+
+        private void UpdateUserPreferencesToUseInternetHelp(FluentMigrator.IMigrationProcessor processor)
+        {
+            processor.Execute("UPDATE [UserPreferences] SET [UseInternetHelp] = 1");
+        }
+
+        protected override void ApplyConstraints()
+        {
+        }
+
+        protected override void DropObsoleteSchema()
+        {
+
+        }
+
+        private void ModifyDbVersionInfoTable()
+        {
+            Alter.Table("DbVersionInfo").AddColumn("ProductVersion").AsString(255).Nullable();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0124;
+
+//no version change, only included to resolve the build/deployment issue.
+[Migration(124)]
+public class V124Upgrade : VersionUpgrade
+{
+    protected override void AddNewSchema()
+    {
+    }
+
+    protected override void AlterData()
+    {
+        Execute.Sql("select top(1) * from DbVersionInfo");
+    }
+
+    protected override void ApplyConstraints()
+    {
+    }
+
+    protected override void DropObsoleteSchema()
+    {
+    }
+}

@@ -1,0 +1,27 @@
+using FluentMigrator;
+
+namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0194
+{
+    using VALNEVIK.Huxley.DataUpgrader.Tracing;
+
+    [Migration(194)]
+    public class V194Upgrade : VersionUpgrade
+    {
+
+        protected override void AddNewSchema()
+        {
+        }
+
+        protected override void AlterData()
+        {
+        }
+
+        protected override void ApplyConstraints()
+        {
+        }
+
+        protected override void DropObsoleteSchema()
+        {
+        }
+    }
+}

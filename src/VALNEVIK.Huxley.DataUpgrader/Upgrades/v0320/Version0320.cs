@@ -1,0 +1,34 @@
+using FluentMigrator;
+
+namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0320
+{
+    [Migration(0320)] // Upgrading to 27.1
+    public class V320Upgrade : VersionUpgrade
+    {
+
+        #region Overrides of VersionUpgrade
+
+        protected override void AddNewSchema()
+        {
+
+        }
+
+        protected override void AlterData()
+        {
+
+
+        }
+
+        protected override void ApplyConstraints()
+        {
+
+        }
+
+        protected override void DropObsoleteSchema()
+        {
+
+        }
+
+        #endregion
+    }
+}
