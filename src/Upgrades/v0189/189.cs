@@ -2,7 +2,6 @@ using FluentMigrator;
 
 namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0189
 {
-    using VALNEVIK.Huxley.DataUpgrader.Tracing;
 
     [Migration(189)]
     public class V189Upgrade : VersionUpgrade

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using FluentMigrator;
-using VALNEVIK.Huxley.DataUpgrader.JsonProviders;
-using VALNEVIK.ModelSvcCore.Core.Infrastructure.Constants;
 using Newtonsoft.Json;
 
 namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0190
 {
-    using VALNEVIK.Huxley.DataUpgrader.Tracing;
 
     [Migration(190)]
     public class V190Upgrade : VersionUpgrade

@@ -2,7 +2,6 @@ using FluentMigrator;
 
 namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0192
 {
-    using VALNEVIK.Huxley.DataUpgrader.Tracing;
 
     [Migration(192)]
     public class V192Upgrade : VersionUpgrade

@@ -2,7 +2,6 @@ using FluentMigrator;
 
 namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0194
 {
-    using VALNEVIK.Huxley.DataUpgrader.Tracing;
 
     [Migration(194)]
     public class V194Upgrade : VersionUpgrade

@@ -2,7 +2,6 @@ using FluentMigrator;
 
 namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0195
 {
-    using VALNEVIK.Huxley.DataUpgrader.Tracing;
 
     [Migration(195)]
     public class V195Upgrade : VersionUpgrade

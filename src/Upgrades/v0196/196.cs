@@ -1,11 +1,7 @@
 using FluentMigrator;
-using VALNEVIK.Huxley.DataUpgrader.JsonProviders;
-using VALNEVIK.Huxley.DataUpgrader.Matchers;
-using VALNEVIK.ModelSvcCore.Core.Infrastructure.OperationSummaries;
 
 namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0196
 {
-    using VALNEVIK.Huxley.DataUpgrader.Tracing;
 
     [Migration(196)]
     public class V196Upgrade : VersionUpgrade

@@ -2,7 +2,6 @@ using FluentMigrator;
 
 namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0199
 {
-    using VALNEVIK.Huxley.DataUpgrader.Tracing;
 
     [Migration(199)]
     public class V199Upgrade : VersionUpgrade

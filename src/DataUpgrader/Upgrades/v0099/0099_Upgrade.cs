@@ -1,5 +1,4 @@
 using FluentMigrator;
-using VALNEVIK.Huxley.DataUpgrader.Framework;
 using JetBrains.Annotations;
 
 namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0099

@@ -2,7 +2,6 @@ using FluentMigrator;
 using FluentMigrator.Runner;
 using JetBrains.Annotations;
 using VALNEVIK.Huxley.DataUpgrader.Extensions;
-using VALNEVIK.Huxley.DataUpgrader.Framework;
 
 namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0100
 {

@@ -1,6 +1,5 @@
 using FluentMigrator;
 using JetBrains.Annotations;
-using VALNEVIK.Huxley.DataUpgrader.Framework;
 
 namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0102
 {

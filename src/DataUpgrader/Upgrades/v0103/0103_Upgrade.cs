@@ -1,7 +1,6 @@
 using System;
 using FluentMigrator;
 using JetBrains.Annotations;
-using VALNEVIK.Huxley.DataUpgrader.Framework;
 
 namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0103
 {

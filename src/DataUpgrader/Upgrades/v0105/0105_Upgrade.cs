@@ -1,6 +1,5 @@
 using JetBrains.Annotations;
 using VALNEVIK.Huxley.DataUpgrader.Extensions;
-using VALNEVIK.Huxley.DataUpgrader.Framework;
 using FluentMigrator;
 using FluentMigrator.Builders.Create.Table;
 using FluentMigrator.Runner;

@@ -1,8 +1,6 @@
 using System;
 using FluentMigrator;
 
-using VALNEVIK.Huxley.Base;
-using VALNEVIK.Huxley.DataUpgrader.Interfaces;
 using VALNEVIK.Huxley.DataUpgrader.Extensions;
 
 namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0079
