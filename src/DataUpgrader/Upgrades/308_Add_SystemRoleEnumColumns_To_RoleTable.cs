@@ -26,7 +26,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0308
         protected override void AlterData()
         {
             this.Update.Table(RoleTable)
-                .Set(SystemRoleEnumColumn).FromColumn(RecordIDColumn)
+                .Set(new System.Collections.Generic.Dictionary<String, Object> { { SystemRoleEnumColumn, RawSql.Insert(RecordIDColumn) } })
                 .Where(new { RecordID = 1 });
         }
 

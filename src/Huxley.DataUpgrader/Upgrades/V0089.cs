@@ -4,7 +4,6 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0089
     using System.Collections.Generic;
     using System.Linq;
     using FluentMigrator;
-    using FluentMigrator.Builders.Insert;
     using FluentMigrator.Builders.Select;
     using FluentMigrator.Expressions;
 

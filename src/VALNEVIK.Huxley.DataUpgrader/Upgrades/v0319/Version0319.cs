@@ -73,13 +73,13 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0319
         protected override void ApplyConstraints()
         {
             //BankFeedRecordSuggestionDismissal
-            _ = Create.ForeignKey(FK_BankFeedRecordSuggestionDismissal_BankFeedTransaction)
+            Create.ForeignKey(FK_BankFeedRecordSuggestionDismissal_BankFeedTransaction)
                 .FromTable(BankFeedRecordSuggestionDismissalTable)
                 .ForeignColumn(BankFeedTransactionIdColumn)
                 .ToTable(BankFeedTransactionTable)
                 .PrimaryColumn(RecordId_Column)
                 .OnDeleteOrUpdate(Rule.None);
-            _ = Create.ForeignKey(FK_BankFeedRecordSuggestionDismissal_BusinessEvent)
+            Create.ForeignKey(FK_BankFeedRecordSuggestionDismissal_BusinessEvent)
                 .FromTable(BankFeedRecordSuggestionDismissalTable)
                 .ForeignColumn(BusinessEventIdColumn)
                 .ToTable(BusinessEventTable)
@@ -87,13 +87,13 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0319
                 .OnDeleteOrUpdate(Rule.None);
 
             //BankFeedCategorySuggestionDismissal
-            _ = Create.ForeignKey(FK_BankFeedCategorySuggestionDismissal_BankFeedTransaction)
+            Create.ForeignKey(FK_BankFeedCategorySuggestionDismissal_BankFeedTransaction)
                 .FromTable(BankFeedCategorySuggestionDismissalTable)
                 .ForeignColumn(BankFeedTransactionIdColumn)
                 .ToTable(BankFeedTransactionTable)
                 .PrimaryColumn(RecordId_Column)
                 .OnDeleteOrUpdate(Rule.None);
-            _ = Create.ForeignKey(FK_BankFeedCategorySuggestionDismissal_Account)
+            Create.ForeignKey(FK_BankFeedCategorySuggestionDismissal_Account)
                 .FromTable(BankFeedCategorySuggestionDismissalTable)
                 .ForeignColumn(AccountIdColumn)
                 .ToTable(AccountTable)

@@ -40,7 +40,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0143
                     DisplayOrder = 5
                 };
 
-                var insertExpression = ((FluentMigrator.Builders.Insert.InsertDataExpressionBuilder)new FluentMigrator.Builders.Insert.InsertDataExpressionBuilder()
+                var insertExpression = ((InsertDataExpressionBuilder)new InsertDataExpressionBuilder()
                     .IntoTable(ReportablePaymentSummaryFieldTable)
                     .Row(insertValues))
                     .Expression;
