@@ -1,0 +1,11 @@
+// The usings that the file-scoped upgrades (DataUpgrader/Upgrades/v0122–v0137) take for granted.
+global using System;
+global using System.Collections.Generic;
+global using System.Linq;
+global using FluentMigrator;
+global using FluentMigrator.Expressions;
+global using FluentMigrator.Builders.Select;
+global using FluentMigrator.Builders.Update;
+
+// The fork's name for the index syntax that takes more key columns, included columns and options.
+global using ICreateIndexOnColumnWithOptionsSyntax = FluentMigrator.Builders.Create.Index.ICreateIndexMoreColumnOptionsSyntax;

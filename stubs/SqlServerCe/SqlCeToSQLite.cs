@@ -1,0 +1,90 @@
+// Part of the SQL CE stand-in (SqlServerCeProcessor.cs): maps to SQLite the SQL CE statements and
+// features that SQLite lacks and the upgrades' SqlCe path sends. Everything else passes unchanged.
+using System.Text.RegularExpressions;
+
+namespace FluentMigrator.Runner.Processors.SqlServer
+{
+    public static class SqlCeToSQLite
+    {
+        /// <summary>A statement that does nothing, for what SQLite can't alter.</summary>
+        public const string NoOp = "SELECT 0 WHERE 0";
+
+        private const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
+
+        private static readonly Regex Top = new Regex(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*(?:\(\s*(\d+)\s*\)|(\d+))", Options);
+
+        private static readonly Regex Reseed = new Regex(@"^\s*ALTER\s+TABLE\s+\[?(\w+)\]?\s+ALTER\s+COLUMN\s+\[?\w+\]?\s+IDENTITY\s*\(\s*(\d+)\s*,\s*(\d+)\s*\)\s*;?\s*$", Options);
+
+        private static readonly Regex AlterColumn = new Regex(@"^\s*ALTER\s+TABLE\s+\S+\s+ALTER\s+COLUMN\b", Options);
+
+        private static readonly Regex IdentityColumn = new Regex(@"\bint\s+IDENTITY\s*\([^)]*\)\s+NOT\s+NULL\s+PRIMARY\s+KEY", Options);
+
+        private static readonly Regex RowVersion = new Regex(@"\browversion\s+NOT\s+NULL", Options);
+
+        private static readonly Regex IdentityInsert = new Regex(@"^\s*SET\s+IDENTITY_INSERT\b", Options);
+
+        private static readonly Regex RenameTable = new Regex(@"^\s*(?:EXEC\s+)?sp_rename\s+'([^']*)'\s*,\s*'([^']*)'\s*;?\s*$", Options);
+
+        private static readonly Regex NextIdentity = new Regex(@"SELECT\s+AUTOINC_NEXT\s+FROM\s+INFORMATION_SCHEMA\.COLUMNS\s+WHERE\s+TABLE_NAME\s*=\s*'([^']*)'\s+AND\s+COLUMN_NAME\s*=\s*'[^']*'", Options);
+
+        public static string Translate(string sql)
+        {
+            if (string.IsNullOrWhiteSpace(sql))
+                return sql;
+
+            // An identity's reseed: SQLite keeps an AUTOINCREMENT column's last value in sqlite_sequence.
+            var reseed = Reseed.Match(sql);
+            if (reseed.Success)
+            {
+                var last = long.Parse(reseed.Groups[2].Value) - long.Parse(reseed.Groups[3].Value);
+                return $"DELETE FROM sqlite_sequence WHERE name = '{reseed.Groups[1].Value}'; INSERT INTO sqlite_sequence (name, seq) VALUES ('{reseed.Groups[1].Value}', {last})";
+            }
+
+            if (AlterColumn.IsMatch(sql) || IdentityInsert.IsMatch(sql))
+                return NoOp;
+
+            var rename = RenameTable.Match(sql);
+            if (rename.Success)
+                return $"ALTER TABLE [{rename.Groups[1].Value}] RENAME TO [{rename.Groups[2].Value}]";
+
+            // An identity key is SQLite's AUTOINCREMENT key; a rowversion gets a value where a row is written.
+            sql = IdentityColumn.Replace(sql, "INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT");
+            sql = RowVersion.Replace(sql, "rowversion NOT NULL DEFAULT 0");
+
+            sql = NextIdentity.Replace(sql, m => $"SELECT COALESCE((SELECT seq FROM sqlite_sequence WHERE name = '{m.Groups[1].Value}'), 0) + 1");
+            sql = Regex.Replace(sql, "@@IDENTITY", "last_insert_rowid()", Options);
+
+            // SELECT TOP n ... becomes SELECT ... LIMIT n, at the end of that SELECT.
+            for (var top = Top.Match(sql); top.Success; top = Top.Match(sql))
+            {
+                var rest = top.Index + top.Length;
+                var end = EndOfSelect(sql, rest);
+                var count = top.Groups[2].Success ? top.Groups[2].Value : top.Groups[3].Value;
+                sql = sql.Substring(0, top.Index) + "SELECT" + top.Groups[1].Value + sql.Substring(rest, end - rest).TrimEnd() + " LIMIT " + count + sql.Substring(end);
+            }
+
+            return sql;
+        }
+
+        private static int EndOfSelect(string sql, int start)
+        {
+            var depth = 0;
+            var inString = false;
+            for (var i = start; i < sql.Length; i++)
+            {
+                var c = sql[i];
+                if (c == '\'')
+                    inString = !inString;
+                else if (inString)
+                    continue;
+                else if (c == '(')
+                    depth++;
+                else if (c == ')' && depth-- == 0)
+                    return i;
+                else if (c == ';' && depth == 0)
+                    return i;
+            }
+            return sql.Length;
+        }
+    }
+}
