@@ -1,5 +1,6 @@
 // Part of the SQL CE stand-in (SqlServerCeProcessor.cs): maps to SQLite the SQL CE statements and
 // features that SQLite lacks and the upgrades' SqlCe path sends. Everything else passes unchanged.
+using System;
 using System.Text.RegularExpressions;
 
 namespace FluentMigrator.Runner.Processors.SqlServer
@@ -15,7 +16,7 @@ namespace FluentMigrator.Runner.Processors.SqlServer
 
         private static readonly Regex Reseed = new Regex(@"^\s*ALTER\s+TABLE\s+\[?(\w+)\]?\s+ALTER\s+COLUMN\s+\[?\w+\]?\s+IDENTITY\s*\(\s*(\d+)\s*,\s*(\d+)\s*\)\s*;?\s*$", Options);
 
-        private static readonly Regex AlterColumn = new Regex(@"^\s*ALTER\s+TABLE\s+\S+\s+ALTER\s+COLUMN\b", Options);
+        private static readonly Regex AlterColumn = new Regex(@"^\s*ALTER\s+TABLE\s+\S+\s+(?:ALTER\s+COLUMN|ADD\s+CONSTRAINT|DROP\s+CONSTRAINT)\b", Options);
 
         private static readonly Regex IdentityColumn = new Regex(@"\bint\s+IDENTITY\s*\([^)]*\)\s+NOT\s+NULL\s+PRIMARY\s+KEY", Options);
 
@@ -24,6 +25,14 @@ namespace FluentMigrator.Runner.Processors.SqlServer
         private static readonly Regex IdentityInsert = new Regex(@"^\s*SET\s+IDENTITY_INSERT\b", Options);
 
         private static readonly Regex RenameTable = new Regex(@"^\s*(?:EXEC\s+)?sp_rename\s+'([^']*)'\s*,\s*'([^']*)'\s*;?\s*$", Options);
+
+        private static readonly Regex DatePart = new Regex(@"\bDATEPART\s*\(\s*(yyyy|yy|year|mm|m|month|dd|d|day)\s*,", Options);
+
+        private static readonly Regex DeleteWithoutFrom = new Regex(@"^(\s*)DELETE\s+(?!FROM\b)", Options);
+
+        private static readonly Regex StringOperand = new Regex(@"^(?:'|SUBSTRING\s*\(|CAST\s*\((?:[^()]|\([^()]*\))*\bAS\s+N?(?:VAR)?CHAR\b)", Options);
+
+        private static readonly Regex DropTableIndex = new Regex(@"^(\s*)DROP\s+INDEX\s+\[?\w+\]?\.(\[?\w+\]?)", Options);
 
         private static readonly Regex NextIdentity = new Regex(@"SELECT\s+AUTOINC_NEXT\s+FROM\s+INFORMATION_SCHEMA\.COLUMNS\s+WHERE\s+TABLE_NAME\s*=\s*'([^']*)'\s+AND\s+COLUMN_NAME\s*=\s*'[^']*'", Options);
 
@@ -50,9 +59,25 @@ namespace FluentMigrator.Runner.Processors.SqlServer
             // An identity key is SQLite's AUTOINCREMENT key; a rowversion gets a value where a row is written.
             sql = IdentityColumn.Replace(sql, "INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT");
             sql = RowVersion.Replace(sql, "rowversion NOT NULL DEFAULT 0");
+            sql = DeleteWithoutFrom.Replace(sql, "$1DELETE FROM ");
+            sql = DropTableIndex.Replace(sql, "$1DROP INDEX $2");
 
             sql = NextIdentity.Replace(sql, m => $"SELECT COALESCE((SELECT seq FROM sqlite_sequence WHERE name = '{m.Groups[1].Value}'), 0) + 1");
             sql = Regex.Replace(sql, "@@IDENTITY", "last_insert_rowid()", Options);
+
+            // DATEPART(part, date) becomes the number that strftime gives for that part.
+            for (var part = DatePart.Match(sql); part.Success; part = DatePart.Match(sql))
+            {
+                var rest = part.Index + part.Length;
+                var end = EndOfSelect(sql, rest);
+                var format = char.ToLowerInvariant(part.Groups[1].Value[0]) switch { 'y' => "%Y", 'm' => "%m", _ => "%d" };
+                sql = sql.Substring(0, part.Index) + $"CAST(strftime('{format}'," + sql.Substring(rest, end - rest) + ") AS INTEGER" + sql.Substring(end);
+            }
+
+            // T-SQL joins strings with '+', SQLite with '||'.
+            sql = ConcatenateStrings(sql);
+            sql = Regex.Replace(sql, @"\bLEN\s*\(", "LENGTH(", Options);
+            sql = Regex.Replace(sql, @"\bSUBSTRING\s*\(", "SUBSTR(", Options);
 
             // SELECT TOP n ... becomes SELECT ... LIMIT n, at the end of that SELECT.
             for (var top = Top.Match(sql); top.Success; top = Top.Match(sql))
@@ -66,6 +91,44 @@ namespace FluentMigrator.Runner.Processors.SqlServer
             return sql;
         }
 
+        /// <summary>Each '+' outside a string whose operand on either side is a string (a literal, SUBSTRING, or CAST to a character type) becomes '||'.</summary>
+        private static string ConcatenateStrings(string sql)
+        {
+            var inString = false;
+            for (var i = 0; i < sql.Length; i++)
+            {
+                if (sql[i] == '\'')
+                    inString = !inString;
+                if (inString || sql[i] != '+')
+                    continue;
+                if (StringOperand.IsMatch(sql.Substring(i + 1).TrimStart()) || StringOperand.IsMatch(LeftOperand(sql, i)))
+                    sql = sql.Substring(0, i) + "||" + sql.Substring(i + 1);
+            }
+            return sql;
+        }
+
+        /// <summary>The operand that ends just before the '+' at index: a literal, or a call with its parentheses.</summary>
+        private static string LeftOperand(string sql, int index)
+        {
+            var end = sql.Substring(0, index).TrimEnd().Length - 1;
+            if (end < 0 || sql[end] == '\'')
+                return end < 0 ? "" : "'";
+            if (sql[end] != ')')
+                return "";
+            var depth = 0;
+            var start = end;
+            for (; start >= 0; start--)
+            {
+                if (sql[start] == ')')
+                    depth++;
+                else if (sql[start] == '(' && --depth == 0)
+                    break;
+            }
+            var name = Regex.Match(sql.Substring(0, Math.Max(start, 0)), @"\w+\s*$");
+            return name.Value + sql.Substring(Math.Max(start, 0), end - Math.Max(start, 0) + 1);
+        }
+
+        /// <summary>Where the expression that starts at start ends: at its enclosing ')', a ';', or the end.</summary>
         private static int EndOfSelect(string sql, int start)
         {
             var depth = 0;

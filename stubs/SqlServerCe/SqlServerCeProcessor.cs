@@ -21,10 +21,9 @@ namespace FluentMigrator.Runner.Processors.SqlServer
 {
     public class SqlServerCeProcessor : SQLiteProcessor
     {
-        public SqlServerCeProcessor(SQLiteDbFactory factory, ILogger<SQLiteProcessor> logger, IOptionsSnapshot<ProcessorOptions> options,
+        public SqlServerCeProcessor(SQLiteDbFactory factory, SqlServerCeGenerator generator, ILogger<SQLiteProcessor> logger, IOptionsSnapshot<ProcessorOptions> options,
             IConnectionStringAccessor connectionStringAccessor, IServiceProvider serviceProvider)
-            : base(factory, new SQLiteGenerator(new SqlCeQuoter(), new SQLiteTypeMap(), new OptionsWrapper<GeneratorOptions>(new GeneratorOptions())),
-                logger, options, connectionStringAccessor, serviceProvider, new SqlCeQuoter())
+            : base(factory, generator, logger, options, connectionStringAccessor, serviceProvider, new SqlCeQuoter())
         {
         }
 
@@ -41,10 +40,10 @@ namespace FluentMigrator.Runner.Processors.SqlServer
             expression.Operation?.Invoke(DbCommandProxy.Wrap(Connection, Transaction, SqlCeToSQLite.Translate), Transaction);
         }
 
-        /// <summary>SQLite can't add a column whose default is an expression: it adds it without one and fills it.</summary>
+        /// <summary>SQLite can't add a column whose default is a function: it adds it without one and fills it.</summary>
         public override void Process(CreateColumnExpression expression)
         {
-            if (!(expression.Column.DefaultValue is SystemMethods.NewGuid))
+            if (!(expression.Column.DefaultValue is SystemMethods method))
             {
                 base.Process(expression);
                 return;
@@ -54,7 +53,30 @@ namespace FluentMigrator.Runner.Processors.SqlServer
             column.DefaultValue = new ColumnDefinition.UndefinedDefaultValue();
             column.IsNullable = true;
             base.Process(new CreateColumnExpression { SchemaName = expression.SchemaName, TableName = expression.TableName, Column = column });
-            Execute($"UPDATE [{expression.TableName}] SET [{column.Name}] = {SqlCeQuoter.NewGuid}");
+            Execute($"UPDATE [{expression.TableName}] SET [{column.Name}] = {new SqlCeQuoter().FormatSystemMethods(method)}");
+        }
+
+        // SQL CE names an index within its table, SQLite within the database: where the name is taken
+        // by another table's index, the stand-in keeps it as "<table>.<name>".
+        public override void Process(CreateIndexExpression expression)
+        {
+            var index = expression.Index;
+            if (Exists("select count(*) from sqlite_master where type = 'index' and name = '{0}' and tbl_name <> '{1}'", index.Name, index.TableName))
+                index.Name = index.TableName + "." + index.Name;
+            base.Process(expression);
+        }
+
+        public override void Process(DeleteIndexExpression expression)
+        {
+            var index = expression.Index;
+            if (index.TableName != null && !base.IndexExists(index.SchemaName, index.TableName, index.Name))
+                index.Name = index.TableName + "." + index.Name;
+            base.Process(expression);
+        }
+
+        public override bool IndexExists(string schemaName, string tableName, string indexName)
+        {
+            return base.IndexExists(schemaName, tableName, indexName) || base.IndexExists(schemaName, tableName, tableName + "." + indexName);
         }
 
         /// <summary>Rows with the value types that SQL CE gives for the columns' declared types.</summary>
@@ -62,10 +84,16 @@ namespace FluentMigrator.Runner.Processors.SqlServer
         {
             EnsureConnectionIsOpen();
             using var command = CreateCommand(string.Format(template, args));
-            using var reader = (SqliteDataReader)command.ExecuteReader();
+            using var reader = ExecuteReader(command);
             var table = new DataTable();
             for (var i = 0; i < reader.FieldCount; i++)
-                table.Columns.Add(reader.GetName(i), typeof(object));
+            {
+                // A name met again gets a number, as a DataAdapter gives it.
+                var name = reader.GetName(i);
+                for (var n = 1; table.Columns.Contains(name); n++)
+                    name = reader.GetName(i) + n;
+                table.Columns.Add(name, typeof(object));
+            }
             while (reader.Read())
             {
                 var values = new object[reader.FieldCount];
@@ -77,6 +105,18 @@ namespace FluentMigrator.Runner.Processors.SqlServer
             var dataSet = new DataSet();
             dataSet.Tables.Add(table);
             return dataSet;
+        }
+
+        private static SqliteDataReader ExecuteReader(IDbCommand command)
+        {
+            try
+            {
+                return (SqliteDataReader)command.ExecuteReader();
+            }
+            catch (SqliteException e)
+            {
+                throw new Exception(e.Message + Environment.NewLine + "While Processing:" + Environment.NewLine + "\"" + command.CommandText + "\"", e);
+            }
         }
 
         private static object ReadValue(SqliteDataReader reader, int ordinal)
@@ -95,14 +135,29 @@ namespace FluentMigrator.Runner.Processors.SqlServer
         }
     }
 
-    /// <summary>The SQLite quoter, with SQL CE's NEWID() default.</summary>
+    /// <summary>FluentMigrator's SQLite generator, under the SQL CE id; it skips what SQLite can't alter.</summary>
+    public class SqlServerCeGenerator : SQLiteGenerator
+    {
+        public SqlServerCeGenerator()
+            : base(new SqlCeQuoter(), new SQLiteTypeMap(), new OptionsWrapper<GeneratorOptions>(new GeneratorOptions { CompatibilityMode = CompatibilityMode.LOOSE }))
+        {
+        }
+
+        public override string GeneratorId => "SqlServerCe";
+    }
+
+    /// <summary>The SQLite quoter, with SQL CE's [quoted] names (which SQLite never reads as strings) and NEWID() defaults.</summary>
     public class SqlCeQuoter : SQLiteQuoter
     {
+        public override string OpenQuote => "[";
+
+        public override string CloseQuote => "]";
+
         internal const string NewGuid = "(lower(hex(randomblob(4)) || '-' || hex(randomblob(2)) || '-' || hex(randomblob(2)) || '-' || hex(randomblob(2)) || '-' || hex(randomblob(6))))";
 
         public override string FormatSystemMethods(SystemMethods value)
         {
-            return value == SystemMethods.NewGuid ? NewGuid : base.FormatSystemMethods(value);
+            return value == SystemMethods.NewGuid || value == SystemMethods.NewSequentialId ? NewGuid : base.FormatSystemMethods(value);
         }
     }
 }
@@ -118,7 +173,9 @@ namespace FluentMigrator.Runner
         {
             builder.Services.AddScoped<SQLiteDbFactory>()
                 .AddScoped<SqlServerCeProcessor>()
-                .AddScoped<IMigrationProcessor>(sp => sp.GetRequiredService<SqlServerCeProcessor>());
+                .AddScoped<IMigrationProcessor>(sp => sp.GetRequiredService<SqlServerCeProcessor>())
+                .AddScoped<SqlServerCeGenerator>()
+                .AddScoped<IMigrationGenerator>(sp => sp.GetRequiredService<SqlServerCeGenerator>());
             return builder;
         }
     }

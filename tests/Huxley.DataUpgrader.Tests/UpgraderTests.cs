@@ -16,5 +16,51 @@ namespace Huxley.DataUpgrader.Tests
             Assert.Equal(325, versions.Last());
             Assert.Equal(versions.OrderBy(v => v), versions);
         }
+
+        [Fact]
+        public void GetCurrentDbVersion_reports_the_highest_recorded_version()
+        {
+            using var file = new CompanyFile("CompanyFile_v315.sql");
+
+            Assert.Equal(315, file.Upgrader.GetCurrentDbVersion());
+        }
+
+        [Fact]
+        public void Upgrade_reaches_the_newest_version_and_leaves_its_schema()
+        {
+            using var file = new CompanyFile("CompanyFile_v315.sql");
+
+            file.Upgrader.Upgrade();
+
+            Assert.Equal(325, file.Upgrader.GetCurrentDbVersion());
+            Assert.Equal(10L, file.Scalar("SELECT COUNT(*) FROM DbVersionInfo WHERE Version BETWEEN 316 AND 325"));
+            Assert.Equal(1L, file.Scalar("SELECT PrintOnlinePaymentInvoicePdfAppendix FROM CompanyPreferences"));
+            Assert.Equal(0L, file.Scalar("SELECT DueType FROM InvoicePaymentSchedule"));
+            Assert.Equal(0L, file.Scalar("SELECT COUNT(*) FROM BankFeedRecordSuggestionDismissal"));
+            Assert.Equal(1L, file.Scalar("SELECT COUNT(*) FROM sqlite_master WHERE name = 'UQ_BankFeedCategorySuggestionDismissal_BankFeedTransactionId_AccountId'"));
+            Assert.Equal(1L, file.Scalar("SELECT COUNT(*) FROM pragma_table_info('BankFeedTransaction') WHERE name = 'TransactionCreatedAt'"));
+        }
+
+        [Fact]
+        public void Upgrade_to_a_version_stops_there()
+        {
+            using var file = new CompanyFile("CompanyFile_v315.sql");
+
+            file.Upgrader.Upgrade(320);
+
+            Assert.Equal(320, file.Upgrader.GetCurrentDbVersion());
+            Assert.Equal(0L, file.Scalar("SELECT COUNT(*) FROM pragma_table_info('InvoicePaymentSchedule') WHERE name = 'DueType'"));
+        }
+
+        [Fact]
+        public void Upgrade_to_a_version_below_the_current_one_changes_nothing()
+        {
+            using var file = new CompanyFile("CompanyFile_v315.sql");
+
+            file.Upgrader.Upgrade(300);
+
+            Assert.Equal(315, file.Upgrader.GetCurrentDbVersion());
+            Assert.Equal(246L, file.Scalar("SELECT COUNT(*) FROM DbVersionInfo"));
+        }
     }
 }

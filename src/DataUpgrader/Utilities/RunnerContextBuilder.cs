@@ -41,7 +41,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Utilities
                     .AddSqlServer2016()
                     .WithGlobalConnectionString(connectionString)
                     .WithVersionTable(new DbVersionTable())
-                    .ScanIn(typeof(RunnerContextBuilder).Assembly).For.Migrations())
+                    .ScanIn(typeof(RunnerContextBuilder).Assembly).For.Migrations().For.EmbeddedResources())
                 .Configure<SelectingProcessorAccessorOptions>(options => options.ProcessorId = GetProcessorType(dbProvider))
                 .BuildServiceProvider(false);
         }
