@@ -151,7 +151,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0151
 
                if (!isRemapValid)
                {
-                   var recId = (int) payCategory.RecId;
+                   var recId = (int) payCategory.RecordID;
                    ResetStpCategory(processor, recId, newStpCategory);
                }
             });
