@@ -4,6 +4,7 @@ using System;
 using System.Data;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using System.Text.RegularExpressions;
 
 namespace FluentMigrator
 {
@@ -40,6 +41,17 @@ namespace FluentMigrator
 
             if (_target is IDbCommand && method.Name == "set_" + nameof(IDbCommand.CommandText) && _translate != null)
                 args[0] = _translate((string)args[0]);
+
+            // SQL CE matches parameter names whatever their case; SQLite only as they are written.
+            if (_target is IDbCommand executed && method.Name.StartsWith("Execute") && _translate != null)
+            {
+                foreach (IDataParameter parameter in executed.Parameters)
+                {
+                    var written = Regex.Match(executed.CommandText, Regex.Escape(parameter.ParameterName) + @"\b", RegexOptions.IgnoreCase);
+                    if (written.Success)
+                        parameter.ParameterName = written.Value;
+                }
+            }
 
             try
             {

@@ -5,6 +5,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 using FluentMigrator;
 using FluentMigrator.Expressions;
 using FluentMigrator.Infrastructure;
@@ -74,7 +76,35 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades
 
         public override void ExecuteWith(IMigrationProcessor processor)
         {
-            _step(processor);
+            _step(ForkProcessor.Wrap(processor));
+        }
+    }
+
+    /// <summary>The processor as the fork's steps get it: an update with no conditions is one on every row.</summary>
+    internal class ForkProcessor : DispatchProxy
+    {
+        private IMigrationProcessor _processor;
+
+        public static IMigrationProcessor Wrap(IMigrationProcessor processor)
+        {
+            var proxy = Create<IMigrationProcessor, ForkProcessor>();
+            ((ForkProcessor)(object)proxy)._processor = processor;
+            return proxy;
+        }
+
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            if (args?.Length == 1 && args[0] is UpdateDataExpression update && (update.Where == null || update.Where.Count == 0))
+                update.IsAllRows = true;
+            try
+            {
+                return method.Invoke(_processor, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
         }
     }
 }
