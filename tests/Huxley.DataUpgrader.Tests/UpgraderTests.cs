@@ -18,6 +18,17 @@ namespace Huxley.DataUpgrader.Tests
         }
 
         [Fact]
+        public void Upgrade_takes_a_version_69_file_through_every_upgrade_to_the_newest()
+        {
+            using var file = CompanyFile.At69();
+
+            file.Upgrade();
+
+            Assert.Equal(325, file.Upgrader.GetCurrentDbVersion());
+            Assert.Equal(217L, file.Scalar("SELECT COUNT(*) FROM DbVersionInfo"));
+        }
+
+        [Fact]
         public void GetCurrentDbVersion_reports_the_highest_recorded_version()
         {
             using var file = new CompanyFile("CompanyFile_v315.sql");

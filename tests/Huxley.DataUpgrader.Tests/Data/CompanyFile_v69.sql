@@ -1,0 +1,121 @@
+-- A company file at version 69: the tables and columns that upgrades 70 to 325 touch before they
+-- make them (among them those of the versions this library lacks), and a few rows for each data step.
+CREATE TABLE DbVersionInfo (Version INTEGER NOT NULL, AppliedOn DATETIME, Description TEXT);
+CREATE UNIQUE INDEX UC_Version ON DbVersionInfo (Version);
+INSERT INTO DbVersionInfo (Version, AppliedOn, Description) VALUES (69, '2015-01-01T00:00:00', 'V69');
+
+-- The tables, with the columns that upgrades 70 to 325 read or change before they make them.
+CREATE TABLE [Account] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [ForeignCurrencyId] INTEGER, [ConversionOpeningBalanceForeign] NUMERIC, [AcctType] INTEGER, [AccountNumber] INTEGER);
+CREATE TABLE [AccountBalance] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [ForeignCurrencyId] INTEGER, [CurrentBalanceForeign] NUMERIC);
+CREATE TABLE [AccountBankDetail] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [AccountBudget] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [ForeignCurrencyId] INTEGER);
+CREATE TABLE [AccountRegister] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Year] INTEGER, [Month] INTEGER, [AccountId] INTEGER);
+CREATE TABLE [AccountingProperties] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [Activity] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [ActivitySlip] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [ActivityId] INTEGER, [Date] DATETIME, [ProviderCardId] INTEGER);
+CREATE TABLE [Address] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [BankingDetails] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [BusinessEvent] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [DateOccurred] DATETIME, [CardId] INTEGER, [PurchaseOrigin] INTEGER, [Type] INTEGER, [CachedAmount] NUMERIC, [CachedTaxAmount] NUMERIC, [Description] TEXT, [Memo] TEXT, [CachedAmountForeign] NUMERIC, [CachedTaxAmountForeign] NUMERIC, [AllocatedAmountForeign] NUMERIC, [AllocatedAmount] NUMERIC, [AppliedAmountForeign] NUMERIC, [AppliedAmount] NUMERIC, [ReferenceForCard] TEXT, [ForeignCurrencyId] INTEGER, [SourceSaleOrderId] INTEGER);
+CREATE TABLE [BusinessEventLine] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [ParentBusinessEventId] INTEGER, [AccountId] INTEGER, [Amount] NUMERIC, [UnitAmount] NUMERIC, [UnitAmountInclusive] TEXT, [UnitCount] NUMERIC, [TaxTransactionId] INTEGER, [PercentDiscount] NUMERIC, [Type] INTEGER);
+CREATE TABLE [BusinessEventLineTemplate] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [BusinessEventTemplate] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [Card] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Name] TEXT, [Name2] TEXT, [CardType] INTEGER, [ForeignCurrencyId] INTEGER);
+CREATE TABLE [CardAddress] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [AddressRecordId] INTEGER);
+CREATE TABLE [CardBalanceAndHistory] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [CurrentBalanceForeign] NUMERIC, [HistoryHighestTransactionAmountForeign] NUMERIC, [HistoryHighestBalanceForeign] NUMERIC);
+CREATE TABLE [Category] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [CompanyDefaultAccount] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [AccountRecordId] INTEGER, [AccountIndex] INTEGER, [IsNeeded] BIT, [DefaultAccountId] INTEGER, [AccountId] INTEGER, [IsAutoGenerateCostOfSales] BIT);
+CREATE TABLE [CompanyInfo] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [CompanyPreferences] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [CompanyProperty] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Name] TEXT, [Type] INTEGER, [ValueBool] BIT);
+CREATE TABLE [CompanySettings] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [Currency] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [CurrencyFormatCode] TEXT, [CurrencyFormatName] TEXT, [CurrencyFormatSymbol] INTEGER, [CurrencyFormatPositionOfCurrencySymbol] INTEGER, [CurrencyFormatNegativeNumberFormat] INTEGER, [CurrencyFormatDecimalSymbol] INTEGER, [CurrencyFormatDisplayLeadingZeros] INTEGER, [CurrencyFormatNumberOfDigitsAfterDecimal] INTEGER, [CurrencyFormatDigitGroupingSymbol] INTEGER, [CurrencyFormatNumberOfDigitsInGroup] INTEGER, [ExchangeRate] NUMERIC, [AssetAccountForTrackingReceivables] TEXT, [BankAccountForCustomerReceipts] TEXT, [IncomeAccountForChargingFreight] TEXT, [LiabilityAccountForTakingDeposits] TEXT, [ExpenseAccountForGivingDiscounts] TEXT, [IncomeAccountForTakingLateCharges] TEXT, [LiabilityAccountForTrackingPayables] TEXT, [BankAccountForPayingBills] TEXT, [LiabilityAccountForItemReceipts] TEXT, [ExpenseAccountForPayingFreight] TEXT, [AssetAccountForGivingDeposits] TEXT, [ExpenseAccountForTakingDiscounts] TEXT, [ExpenseAccountForPayingLateCharges] TEXT, [IsLocalConversion] BIT);
+CREATE TABLE [CustomList] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [ListIndex] INTEGER);
+CREATE TABLE [CustomerSellingDetails] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [CreditLimitForeign] NUMERIC);
+CREATE TABLE [ElectronicReportingSpecification] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Version] TEXT, [EffectiveDate] DATETIME, [ElectronicReportingSpecificationDataTemplateId] INTEGER);
+CREATE TABLE [EmployeePaymentEventLine] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Type] INTEGER, [PayrollCategoryId] INTEGER, [Amount] NUMERIC, [Hours] NUMERIC, [EmployeePaymentEventId] INTEGER, [EntitlementPayrollCategoryId] INTEGER);
+CREATE TABLE [EmployeePaymentSummary] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [PaymentSummarySessionId] INTEGER, [EmployeePayrollDetailsId] INTEGER);
+CREATE TABLE [EmployeePaymentTemplate] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [EmployeePayrollCategoryRegister] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [EmployeePayrollCategoryRegistersId] INTEGER, [Activity] NUMERIC, [Adjustment] NUMERIC);
+CREATE TABLE [EmployeePayrollCategoryRegisters] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [EmployeePayrollDetailsId] INTEGER, [PayrollCategoryId] INTEGER, [Year] INTEGER);
+CREATE TABLE [EmployeePayrollDetails] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [EmployeeId] INTEGER, [TerminationDetailsId] INTEGER);
+CREATE TABLE [EmployeeTerminationDetails] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [EmploymentClassification] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [EtpDetails] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [EventProperty] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Name] TEXT, [ValueInt] INTEGER, [Type] INTEGER, [BusinessEventId] INTEGER);
+CREATE TABLE [IdentifierSequence] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [SequenceNumberId] INTEGER, [EventType] INTEGER, [FormatSpecifier] TEXT, [MaxValue] NUMERIC, [Prefix] TEXT, [Type] INTEGER);
+CREATE TABLE [InventoriedItem] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [InventoryPool] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [ItemId] INTEGER, [Quantity] NUMERIC, [IsClosed] BIT);
+CREATE TABLE [Item] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [ItemAutoBuild] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [BuiltInventoriedItemId] INTEGER);
+CREATE TABLE [Job] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [JobBalance] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [JobId] INTEGER, [AccountId] INTEGER);
+CREATE TABLE [JobRegister] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [JournalLine] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Amount] NUMERIC, [IsCredit] BIT, [AmountForeign] NUMERIC, [AccountRecordId] INTEGER, [JournalTransactionRecordId] INTEGER, [ReconciledDate] DATETIME);
+CREATE TABLE [JournalTransaction] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [CurrencyExchangeRate] NUMERIC, [ForeignCurrencyId] INTEGER, [DateOccurred] DATETIME, [Is13Period] BIT, [BusinessEventId] INTEGER, [Status] INTEGER);
+CREATE TABLE [Licence] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [ComplianceRegion] INTEGER);
+CREATE TABLE [Location] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [PayRunTimesheetSelection] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [PayRunId] INTEGER NOT NULL, [TimesheetId] INTEGER NOT NULL);
+CREATE TABLE [PaymentSummarySession] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [ElectronicReportingSpecificationId] INTEGER);
+CREATE TABLE [PayrollCategory] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Description] TEXT, [Type] INTEGER, [ContributionBasis] INTEGER, [PrintOnPayAdvice] BIT, [IsSystem] BIT);
+CREATE TABLE [PayrollSettings] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [CurrentYear] INTEGER);
+CREATE TABLE [ProcessPayrollEmployeeFilter] ([Id] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [ProcessPayrollId] INTEGER NOT NULL, [EmployeeId] INTEGER NOT NULL);
+CREATE TABLE [PurchaseOrder] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [CachedAmountForeign] NUMERIC, [CachedTaxAmountForeign] NUMERIC, [AllocatedAmountForeign] NUMERIC, [AllocatedAmount] NUMERIC);
+CREATE TABLE [PurchaseOrderLine] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [LocationId] INTEGER, [ItemId] INTEGER, [AmountForeign] NUMERIC, [Amount] NUMERIC);
+CREATE TABLE [PurchaseOrderLineTemplate] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [AmountForeign] NUMERIC, [Amount] NUMERIC, [UnitAmountForeign] NUMERIC, [UnitAmount] NUMERIC);
+CREATE TABLE [PurchaseOrderTemplate] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [AmountForeign] NUMERIC);
+CREATE TABLE [PurchaseQuote] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [CachedAmountForeign] NUMERIC, [CachedTaxAmountForeign] NUMERIC);
+CREATE TABLE [PurchaseQuoteLine] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [AmountForeign] NUMERIC, [Amount] NUMERIC);
+CREATE TABLE [PurchaseQuoteLineTemplate] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [AmountForeign] NUMERIC, [Amount] NUMERIC);
+CREATE TABLE [PurchaseQuoteTemplate] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [AmountForeign] NUMERIC);
+CREATE TABLE [PurchasedItem] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [ReportableEmployeePaymentSummaryField] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Amount] NUMERIC, [GeneratedAmount] NUMERIC, [Description] TEXT, [EmployeePaymentSummaryId] INTEGER);
+CREATE TABLE [ReportablePaymentSummaryField] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [SaleOrder] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [DateOccurred] DATETIME, [Status] INTEGER, [CachedAmountForeign] NUMERIC, [CachedTaxAmountForeign] NUMERIC, [AllocatedAmountForeign] NUMERIC, [AllocatedAmount] NUMERIC, [ForeignCurrencyId] INTEGER, [CachedTaxAmount] NUMERIC);
+CREATE TABLE [SaleOrderLine] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [ParentSaleOrderId] INTEGER, [LocationId] INTEGER, [ItemId] INTEGER, [UnitAmountForeign] NUMERIC, [UnitAmount] NUMERIC, [Amount] NUMERIC, [UnitAmountInclusive] TEXT, [UnitCount] NUMERIC, [TaxTransactionId] INTEGER, [PercentDiscount] NUMERIC, [Type] INTEGER);
+CREATE TABLE [SaleOrderLineTemplate] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [AmountForeign] NUMERIC, [Amount] NUMERIC, [UnitAmountForeign] NUMERIC, [UnitAmount] NUMERIC);
+CREATE TABLE [SaleOrderProperty] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [SaleOrderId] INTEGER);
+CREATE TABLE [SaleOrderTemplate] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [AmountForeign] NUMERIC);
+CREATE TABLE [SaleQuote] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [DateOccurred] DATETIME, [Status] INTEGER, [CachedAmountForeign] NUMERIC, [CachedTaxAmountForeign] NUMERIC, [SourceSaleQuoteId] INTEGER);
+CREATE TABLE [SaleQuoteLine] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [ParentSaleQuoteId] INTEGER, [UnitAmountForeign] NUMERIC, [UnitAmount] NUMERIC);
+CREATE TABLE [SaleQuoteLineTemplate] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [AmountForeign] NUMERIC, [Amount] NUMERIC, [UnitAmountForeign] NUMERIC, [UnitAmount] NUMERIC);
+CREATE TABLE [SaleQuoteProperty] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [SaleQuoteId] INTEGER);
+CREATE TABLE [SaleQuoteTemplate] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [AmountForeign] NUMERIC);
+CREATE TABLE [SequenceNumber] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [LastNumber] INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE [SuperannuationFund] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [SupplierBuyingDetails] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [CreditLimitForeign] NUMERIC, [SupplierId] INTEGER);
+CREATE TABLE [SupplierPaymentDetails] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [RemittanceMethod] INTEGER);
+CREATE TABLE [TaxCode] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Rate] NUMERIC, [Code] TEXT, [TaxCodeType] INTEGER);
+CREATE TABLE [TaxTable] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [TaxTransactionComponent] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [AmountForeign] NUMERIC, [ThresholdForeign] NUMERIC, [TaxBasisAmountForeign] NUMERIC, [CalculatedTaxAmountForeign] NUMERIC);
+CREATE TABLE [TimesheetEntry] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+CREATE TABLE [User] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Username] TEXT, [IsInactive] BIT, [IsAdmin] BIT);
+CREATE TABLE [UserPreferences] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [UseInternetHelp] BIT);
+CREATE TABLE [UserProfile] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
+
+-- Rows for the data steps.
+-- 70: the administrator gets the Administrator role, and the journal transactions are attributed to it.
+INSERT INTO [User] ([RecordID], [Username], [IsInactive], [IsAdmin]) VALUES (1, 'Administrator', 0, 1), (2, 'Clerk', 0, 0);
+INSERT INTO [JournalTransaction] ([RecordID], [DateOccurred], [Is13Period], [Status]) VALUES (1, '2014-08-01T00:00:00', 0, 0), (2, '2014-09-01T00:00:00', 0, 0);
+-- 84: the payroll tables made anew by 79 keep their ids.
+INSERT INTO [PayRunTimesheetSelection] ([Id], [PayRunId], [TimesheetId]) VALUES (3, 1, 1), (7, 1, 2);
+INSERT INTO [ProcessPayrollEmployeeFilter] ([Id], [ProcessPayrollId], [EmployeeId]) VALUES (5, 1, 1);
+-- 89: ERS 10.0 moves to its effective date and 11.0 comes in for a 2014 payroll year's session.
+INSERT INTO [PayrollSettings] ([RecordID], [CurrentYear]) VALUES (1, 2014);
+INSERT INTO [ElectronicReportingSpecification] ([RecordID], [Version], [EffectiveDate], [ElectronicReportingSpecificationDataTemplateId]) VALUES (1, '10.0', '2012-01-01T00:00:00', 7);
+INSERT INTO [PaymentSummarySession] ([RecordID], [ElectronicReportingSpecificationId]) VALUES (1, 1);
+-- 96, 98: register months, counted within each employee's register.
+INSERT INTO [EmployeePayrollCategoryRegisters] ([RecordID], [EmployeePayrollDetailsId], [PayrollCategoryId], [Year]) VALUES (1, 1, 1, 2014), (2, 1, 2, 2014);
+INSERT INTO [EmployeePayrollCategoryRegister] ([RecordID], [EmployeePayrollCategoryRegistersId], [Activity], [Adjustment]) VALUES (1, 1, 100, 0), (2, 1, 200, 0), (3, 1, 300, 0), (4, 2, 10, 0), (5, 2, 20, 0);
+-- 103: every user takes help from the internet.
+INSERT INTO [UserPreferences] ([RecordID], [UseInternetHelp]) VALUES (1, 0), (2, 0);
+-- 105: two identifier sequences share a number; the later one gets a number of its own.
+INSERT INTO [SequenceNumber] ([RecordID], [LastNumber]) VALUES (1, 42);
+INSERT INTO [IdentifierSequence] ([RecordID], [SequenceNumberId], [EventType], [FormatSpecifier], [MaxValue], [Prefix], [Type]) VALUES (1, 1, 1, '00000000', 99999999, 'IV', 1), (2, 1, 5, '00000000', 99999999, 'CR', 1);
+-- 113, 123: super funds, whose product names (made by 100) a test sets before it upgrades on.
+INSERT INTO [SuperannuationFund] ([RecordID]) VALUES (1), (2);
+INSERT INTO [CompanySettings] ([RecordID]) VALUES (1);
+-- 148, 151, 157, 160: payroll categories whose STP categories the upgrades set from their types (wages 2, tax 7,
+-- super deduction after tax 9, super expense 10) and contribution bases (redundancy 2, super guarantee 3).
+INSERT INTO [PayrollCategory] ([RecordID], [Description], [Type], [ContributionBasis], [IsSystem]) VALUES
+    (1, 'Base Salary', 2, NULL, 1), (2, 'PAYG Withholding', 7, NULL, 1), (3, 'Custom Super', 9, NULL, 0),
+    (4, 'Superannuation Guarantee', 10, 3, 1), (5, 'Redundancy Super', 10, 2, 0);
