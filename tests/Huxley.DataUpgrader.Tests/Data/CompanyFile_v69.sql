@@ -84,7 +84,7 @@ CREATE TABLE [SequenceNumber] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [Ch
 CREATE TABLE [SuperannuationFund] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
 CREATE TABLE [SupplierBuyingDetails] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [CreditLimitForeign] NUMERIC, [SupplierId] INTEGER);
 CREATE TABLE [SupplierPaymentDetails] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [RemittanceMethod] INTEGER);
-CREATE TABLE [TaxCode] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Rate] NUMERIC, [Code] TEXT, [TaxCodeType] INTEGER);
+CREATE TABLE [TaxCode] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Rate] NUMERIC, [Code] TEXT, [TaxCodeType] INTEGER, [IncludeInGstReturn] BIT);
 CREATE TABLE [TaxTable] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
 CREATE TABLE [TaxTransactionComponent] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [AmountForeign] NUMERIC, [ThresholdForeign] NUMERIC, [TaxBasisAmountForeign] NUMERIC, [CalculatedTaxAmountForeign] NUMERIC);
 CREATE TABLE [TimesheetEntry] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
@@ -119,3 +119,6 @@ INSERT INTO [CompanySettings] ([RecordID]) VALUES (1);
 INSERT INTO [PayrollCategory] ([RecordID], [Description], [Type], [ContributionBasis], [IsSystem]) VALUES
     (1, 'Base Salary', 2, NULL, 1), (2, 'PAYG Withholding', 7, NULL, 1), (3, 'Custom Super', 9, NULL, 0),
     (4, 'Superannuation Guarantee', 10, 3, 1), (5, 'Redundancy Super', 10, 2, 0);
+-- 198, 201, 207: a New Zealand (64) file, whose purchased items' standard costs are tax exclusive.
+INSERT INTO [Licence] ([RecordID], [ComplianceRegion]) VALUES (1, 64);
+INSERT INTO [PurchasedItem] ([RecordID]) VALUES (1);
