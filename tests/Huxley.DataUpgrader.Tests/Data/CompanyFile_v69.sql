@@ -15,8 +15,8 @@ CREATE TABLE [Activity] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCt
 CREATE TABLE [ActivitySlip] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [ActivityId] INTEGER, [Date] DATETIME, [ProviderCardId] INTEGER);
 CREATE TABLE [Address] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
 CREATE TABLE [BankingDetails] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
-CREATE TABLE [BusinessEvent] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [DateOccurred] DATETIME, [CardId] INTEGER, [PurchaseOrigin] INTEGER, [Type] INTEGER, [CachedAmount] NUMERIC, [CachedTaxAmount] NUMERIC, [Description] TEXT, [Memo] TEXT, [CachedAmountForeign] NUMERIC, [CachedTaxAmountForeign] NUMERIC, [AllocatedAmountForeign] NUMERIC, [AllocatedAmount] NUMERIC, [AppliedAmountForeign] NUMERIC, [AppliedAmount] NUMERIC, [ReferenceForCard] TEXT, [ForeignCurrencyId] INTEGER, [SourceSaleOrderId] INTEGER);
-CREATE TABLE [BusinessEventLine] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [ParentBusinessEventId] INTEGER, [AccountId] INTEGER, [Amount] NUMERIC, [UnitAmount] NUMERIC, [UnitAmountInclusive] TEXT, [UnitCount] NUMERIC, [TaxTransactionId] INTEGER, [PercentDiscount] NUMERIC, [Type] INTEGER);
+CREATE TABLE [BusinessEvent] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [DateOccurred] DATETIME, [CardId] INTEGER, [PurchaseOrigin] INTEGER, [Type] INTEGER, [CachedAmount] NUMERIC, [CachedTaxAmount] NUMERIC, [Description] TEXT, [Memo] TEXT, [CachedAmountForeign] NUMERIC, [CachedTaxAmountForeign] NUMERIC, [AllocatedAmountForeign] NUMERIC, [AllocatedAmount] NUMERIC, [AppliedAmountForeign] NUMERIC, [AppliedAmount] NUMERIC, [ReferenceForCard] TEXT, [ForeignCurrencyId] INTEGER, [SourceSaleOrderId] INTEGER, [ReversalBusinessEventId] INTEGER, [AccountId] INTEGER);
+CREATE TABLE [BusinessEventLine] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [ParentBusinessEventId] INTEGER, [AccountId] INTEGER, [Amount] NUMERIC, [UnitAmount] NUMERIC, [UnitAmountInclusive] TEXT, [UnitCount] NUMERIC, [TaxTransactionId] INTEGER, [PercentDiscount] NUMERIC, [Type] INTEGER, [IsCredit] BIT, [LineNumber] INTEGER);
 CREATE TABLE [BusinessEventLineTemplate] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
 CREATE TABLE [BusinessEventTemplate] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
 CREATE TABLE [Card] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Name] TEXT, [Name2] TEXT, [CardType] INTEGER, [ForeignCurrencyId] INTEGER);
@@ -86,7 +86,7 @@ CREATE TABLE [SupplierBuyingDetails] ([RecordID] INTEGER PRIMARY KEY AUTOINCREME
 CREATE TABLE [SupplierPaymentDetails] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [RemittanceMethod] INTEGER);
 CREATE TABLE [TaxCode] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Rate] NUMERIC, [Code] TEXT, [TaxCodeType] INTEGER, [IncludeInGstReturn] BIT);
 CREATE TABLE [TaxTable] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
-CREATE TABLE [TaxTransactionComponent] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [AmountForeign] NUMERIC, [ThresholdForeign] NUMERIC, [TaxBasisAmountForeign] NUMERIC, [CalculatedTaxAmountForeign] NUMERIC);
+CREATE TABLE [TaxTransactionComponent] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [AmountForeign] NUMERIC, [ThresholdForeign] NUMERIC, [TaxBasisAmountForeign] NUMERIC, [CalculatedTaxAmountForeign] NUMERIC, [TaxTransactionId] INTEGER, [Amount] NUMERIC, [CalculatedTaxAmount] NUMERIC, [Type] INTEGER);
 CREATE TABLE [TimesheetEntry] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
 CREATE TABLE [User] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Username] TEXT, [IsInactive] BIT, [IsAdmin] BIT);
 CREATE TABLE [UserPreferences] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [UseInternetHelp] BIT);
@@ -103,7 +103,7 @@ INSERT INTO [ProcessPayrollEmployeeFilter] ([Id], [ProcessPayrollId], [EmployeeI
 INSERT INTO [PayrollSettings] ([RecordID], [CurrentYear]) VALUES (1, 2014);
 INSERT INTO [ElectronicReportingSpecification] ([RecordID], [Version], [EffectiveDate], [ElectronicReportingSpecificationDataTemplateId]) VALUES (1, '10.0', '2012-01-01T00:00:00', 7);
 INSERT INTO [PaymentSummarySession] ([RecordID], [ElectronicReportingSpecificationId]) VALUES (1, 1);
--- 96, 98: register months, counted within each employee's register.
+-- 96, 98: register months, counted within each employee's register, and a pay (July: period 1) that the register missed.
 INSERT INTO [EmployeePayrollCategoryRegisters] ([RecordID], [EmployeePayrollDetailsId], [PayrollCategoryId], [Year]) VALUES (1, 1, 1, 2014), (2, 1, 2, 2014);
 INSERT INTO [EmployeePayrollCategoryRegister] ([RecordID], [EmployeePayrollCategoryRegistersId], [Activity], [Adjustment]) VALUES (1, 1, 100, 0), (2, 1, 200, 0), (3, 1, 300, 0), (4, 2, 10, 0), (5, 2, 20, 0);
 -- 103: every user takes help from the internet.
@@ -116,9 +116,24 @@ INSERT INTO [SuperannuationFund] ([RecordID]) VALUES (1), (2);
 INSERT INTO [CompanySettings] ([RecordID]) VALUES (1);
 -- 148, 151, 157, 160: payroll categories whose STP categories the upgrades set from their types (wages 2, tax 7,
 -- super deduction after tax 9, super expense 10) and contribution bases (redundancy 2, super guarantee 3).
-INSERT INTO [PayrollCategory] ([RecordID], [Description], [Type], [ContributionBasis], [IsSystem]) VALUES
-    (1, 'Base Salary', 2, NULL, 1), (2, 'PAYG Withholding', 7, NULL, 1), (3, 'Custom Super', 9, NULL, 0),
-    (4, 'Superannuation Guarantee', 10, 3, 1), (5, 'Redundancy Super', 10, 2, 0);
+INSERT INTO [PayrollCategory] ([RecordID], [Description], [Type], [ContributionBasis], [IsSystem], [PrintOnPayAdvice]) VALUES
+    (1, 'Base Salary', 2, NULL, 1, 1), (2, 'PAYG Withholding', 7, NULL, 1, 1), (3, 'Custom Super', 9, NULL, 0, 1),
+    (4, 'Superannuation Guarantee', 10, 3, 1, 1), (5, 'Redundancy Super', 10, 2, 0, 1);
 -- 198, 201, 207: a New Zealand (64) file, whose purchased items' standard costs are tax exclusive.
 INSERT INTO [Licence] ([RecordID], [ComplianceRegion]) VALUES (1, 64);
 INSERT INTO [PurchasedItem] ([RecordID]) VALUES (1);
+-- 132: an end of year adjustment that lost its lines gets its rollback's lines, debits and credits flipped.
+INSERT INTO [Account] ([RecordID], [AcctType], [AccountNumber]) VALUES (1, 1, 1200), (2, 2, 2100), (3, 3, 3800), (4, 6, 6100);
+INSERT INTO [BusinessEvent] ([RecordID], [DateOccurred], [Type], [Description], [Memo], [ReversalBusinessEventId]) VALUES
+    (10, '2014-06-30T00:00:00', 1, 'GJ000000', 'End of Year Adjustment', NULL),
+    (11, '2014-07-01T00:00:00', 1, 'GJ000000', 'Reversal; End of Year Adjustment', 10);
+INSERT INTO [BusinessEventLine] ([RecordID], [ParentBusinessEventId], [AccountId], [Amount], [IsCredit], [LineNumber], [Type]) VALUES
+    (1, 11, 3, 500, 1, 1, 1), (2, 11, 4, 500, 0, 2, 1);
+-- 238: an account register row met twice; the later one goes.
+INSERT INTO [AccountRegister] ([RecordID], [Year], [Month], [AccountId]) VALUES (1, 2014, 6, 4), (2, 2014, 7, 4), (3, 2014, 6, 4);
+-- 266: final pay categories of the system no longer print on pay advices.
+INSERT INTO [PayrollCategory] ([RecordID], [Description], [Type], [IsSystem], [PrintOnPayAdvice]) VALUES (6, 'FP: Unused AL - ULT', 2, 1, 1);
+INSERT INTO [Card] ([RecordID], [Name], [Name2], [CardType]) VALUES (20, 'Smith', 'Jo', 4);
+INSERT INTO [EmployeePayrollDetails] ([RecordID], [EmployeeId]) VALUES (1, 20);
+INSERT INTO [BusinessEvent] ([RecordID], [DateOccurred], [CardId], [Type]) VALUES (30, '2013-07-15T00:00:00', 20, 9);
+INSERT INTO [EmployeePaymentEventLine] ([RecordID], [EmployeePaymentEventId], [PayrollCategoryId], [Type], [Amount], [Hours]) VALUES (1, 30, 1, 1, 150, 8);

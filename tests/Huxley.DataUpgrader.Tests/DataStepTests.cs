@@ -1,0 +1,98 @@
+using System;
+using Xunit;
+
+namespace Huxley.DataUpgrader.Tests
+{
+    /// <summary>Values that the upgrades' data steps compute from the version 69 file's rows, or from rows a test adds just before the step.</summary>
+    public class DataStepTests
+    {
+        [Fact]
+        public void Payroll_steps_set_register_months_and_activity_and_category_reporting()
+        {
+            using var file = CompanyFile.At69();
+
+            file.Upgrade(98);
+            // 96: months within each register; 98: the July pay (period 1) replaces its register's activity, unbacked periods go to 0.
+            Assert.Equal("0,1,2,0,1", file.Scalar("SELECT group_concat(Month) FROM (SELECT Month FROM EmployeePayrollCategoryRegister ORDER BY RecordID)"));
+            Assert.Equal("150,0,0,0,0", file.Scalar("SELECT group_concat(Activity) FROM (SELECT Activity FROM EmployeePayrollCategoryRegister ORDER BY RecordID)"));
+
+            file.Upgrade(160);
+            // 148, 151: tax is PAYG withholding (2), wages stay 0; 157, 160: super after tax and redundancy super are
+            // "not reportable" as 157 and 160 number it (1000), super guarantee is 23.
+            Assert.Equal("0,2,1000,23,1000", file.Scalar("SELECT group_concat(StpCategory) FROM (SELECT StpCategory FROM PayrollCategory WHERE RecordID <= 5 ORDER BY RecordID)"));
+
+            file.Upgrade(266);
+            Assert.Equal(DBNull.Value, file.Scalar("SELECT PrintOnPayAdvice FROM PayrollCategory WHERE RecordID = 6"));
+            Assert.Equal(1L, file.Scalar("SELECT PrintOnPayAdvice FROM PayrollCategory WHERE RecordID = 1"));
+        }
+
+        [Fact]
+        public void Identifier_steps_split_shared_sequence_numbers_and_write_last_references()
+        {
+            using var file = CompanyFile.At69();
+
+            file.Upgrade(190);
+
+            // 105: the later of two sequences that share a number gets a copy of its own.
+            Assert.Equal(2L, file.Scalar("SELECT SequenceNumberId FROM IdentifierSequence WHERE RecordID = 2"));
+            Assert.Equal(42L, file.Scalar("SELECT LastNumber FROM SequenceNumber WHERE RecordID = 2"));
+            // 190: prefix and last number in the sequence's format.
+            Assert.Equal("IV00000042", file.Scalar("SELECT LastReferenceId FROM SequenceNumber WHERE RecordID = 1"));
+            Assert.Equal("CR00000042", file.Scalar("SELECT LastReferenceId FROM SequenceNumber WHERE RecordID = 2"));
+        }
+
+        [Fact]
+        public void Ledger_steps_restore_adjustment_lines_and_compute_balances_and_unit_amounts()
+        {
+            using var file = CompanyFile.At69();
+
+            file.Upgrade(132);
+            // 132: the rollback's lines, debit and credit flipped, on the adjustment that lost them.
+            Assert.Equal("3:500:0,4:500:1", file.Scalar("SELECT group_concat(AccountId || ':' || Amount || ':' || IsCredit) FROM (SELECT * FROM BusinessEventLine WHERE ParentBusinessEventId = 10 ORDER BY LineNumber)"));
+
+            file.Upgrade(163);
+            file.Execute(@"INSERT INTO CompanyDefaultAccount (AccountIndex, AccountRecordId) VALUES (7, 1), (13, 2);
+                INSERT INTO CardBalanceForeign (CardId, ForeignCurrencyId, CurrentBalanceForeign) VALUES (20, 2, 999);
+                INSERT INTO AccountBalanceForeign (AccountId, ForeignCurrencyId, CurrentBalanceForeign) VALUES (1, 2, 0);
+                INSERT INTO BusinessEvent (CardId, AccountId, ForeignCurrencyId, Type, CachedAmount, AppliedAmount, CachedAmountForeign, AppliedAmountForeign)
+                    VALUES (20, 1, 2, 6, 300, 100, 200, 50), (20, 1, 2, 1, 70, 0, 70, 0);
+                INSERT INTO JournalTransaction (RecordID, ForeignCurrencyId, DateOccurred) VALUES (40, 2, '2014-08-01T00:00:00');
+                INSERT INTO JournalLine (JournalTransactionRecordId, AccountRecordId, Amount, IsCredit) VALUES (40, 1, 300, 0), (40, 1, 20, 1);");
+            file.Upgrade(164);
+            // 164: a sale's open amounts make the card's balances; the receivables account's debits less credits its local balance.
+            Assert.Equal(200m, Convert.ToDecimal(file.Scalar("SELECT CurrentBalanceLocal FROM CardBalanceForeign")));
+            Assert.Equal(150m, Convert.ToDecimal(file.Scalar("SELECT CurrentBalanceForeign FROM CardBalanceForeign")));
+            Assert.Equal(280m, Convert.ToDecimal(file.Scalar("SELECT CurrentBalanceLocal FROM AccountBalanceForeign")));
+
+            file.Upgrade(168);
+            file.Execute(@"INSERT INTO SaleOrder (RecordID, CachedTaxAmount, LastModified) VALUES (50, 10, '2020-01-01T00:00:00');
+                INSERT INTO SaleOrderLine (ParentSaleOrderId, Type, TaxTransactionId, Amount, UnitAmount, UnitAmountInclusive, UnitCount, PercentDiscount)
+                    VALUES (50, 8, 1, 100, 50, 0, 2, 0), (50, 8, 1, 100, 50, 0, 4, 50);
+                INSERT INTO TaxTransactionComponent (TaxTransactionId, Amount, CalculatedTaxAmount, Type) VALUES (1, 10, 10, 1), (1, 4, 4, 5);");
+            file.Upgrade(169);
+            // 169: (amount + tax, less post-event components) / units / (1 - discount).
+            Assert.Equal("55,55", file.Scalar("SELECT group_concat(UnitAmountInclusive) FROM (SELECT UnitAmountInclusive FROM SaleOrderLine ORDER BY RecordID)"));
+
+            file.Upgrade(238);
+            // 238: of two register rows for one account and month, the later goes.
+            Assert.Equal("1,2", file.Scalar("SELECT group_concat(RecordID) FROM (SELECT RecordID FROM AccountRegister ORDER BY RecordID)"));
+        }
+
+        [Fact]
+        public void Settings_steps_set_help_super_funds_and_linked_accounts()
+        {
+            using var file = CompanyFile.At69();
+
+            file.Upgrade(122);
+            file.Execute("UPDATE SuperannuationFund SET SuperProductName = 'Good Super' WHERE RecordID = 1; UPDATE CompanySettings SET SuperStatus = 20");
+            file.Upgrade(123);
+            // 103: internet help for every user; 123: with the file registered for super, funds with a product pay super.
+            Assert.Equal(2L, file.Scalar("SELECT COUNT(*) FROM UserPreferences WHERE UseInternetHelp = 1"));
+            Assert.Equal("1,0", file.Scalar("SELECT group_concat(IsPaySuperFund) FROM (SELECT IsPaySuperFund FROM SuperannuationFund ORDER BY RecordID)"));
+
+            file.Upgrade(276);
+            // 276: the three equity and bank linked accounts, in the order of its steps.
+            Assert.Equal("40,41,42", file.Scalar("SELECT group_concat(AccountIndex) FROM (SELECT AccountIndex FROM CompanyDefaultAccount WHERE AccountIndex >= 40 ORDER BY RecordID)"));
+        }
+    }
+}
