@@ -27,12 +27,16 @@ namespace Huxley.DataUpgrader.Tests
         }
 
         [Fact]
-        public void Identifier_steps_split_shared_sequence_numbers_and_write_last_references()
+        public void Identifier_steps_reseed_identities_split_shared_sequence_numbers_and_write_last_references()
         {
             using var file = CompanyFile.At69();
 
+            file.Upgrade(83);
+            file.Execute("UPDATE sqlite_sequence SET seq = 1 WHERE name = 'PayRunTimesheetSelection'");
             file.Upgrade(190);
 
+            // 84: an identity behind the table's highest id (7) is reseeded to follow it.
+            Assert.Equal(7L, file.Scalar("SELECT seq FROM sqlite_sequence WHERE name = 'PayRunTimesheetSelection'"));
             // 105: the later of two sequences that share a number gets a copy of its own.
             Assert.Equal(2L, file.Scalar("SELECT SequenceNumberId FROM IdentifierSequence WHERE RecordID = 2"));
             Assert.Equal(42L, file.Scalar("SELECT LastNumber FROM SequenceNumber WHERE RecordID = 2"));
@@ -65,6 +69,8 @@ namespace Huxley.DataUpgrader.Tests
             Assert.Equal(280m, Convert.ToDecimal(file.Scalar("SELECT CurrentBalanceLocal FROM AccountBalanceForeign")));
 
             file.Upgrade(168);
+            // 165: identifiers of account type and four-digit number.
+            Assert.Equal("3-3800", file.Scalar("SELECT Identifier FROM Account WHERE RecordID = 3"));
             file.Execute(@"INSERT INTO SaleOrder (RecordID, CachedTaxAmount, LastModified) VALUES (50, 10, '2020-01-01T00:00:00');
                 INSERT INTO SaleOrderLine (ParentSaleOrderId, Type, TaxTransactionId, Amount, UnitAmount, UnitAmountInclusive, UnitCount, PercentDiscount)
                     VALUES (50, 8, 1, 100, 50, 0, 2, 0), (50, 8, 1, 100, 50, 0, 4, 50);
