@@ -3,7 +3,6 @@
 // it evaluates when the upgrade runs. It stands in the upgrades' namespace so that VersionUpgrade's
 // ": Migration" finds it before upstream's class of that name.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;

@@ -16,7 +16,7 @@ namespace FluentMigrator.Runner.Processors.SqlServer
 
         private static readonly Regex Reseed = new Regex(@"^\s*ALTER\s+TABLE\s+\[?(\w+)\]?\s+ALTER\s+COLUMN\s+\[?\w+\]?\s+IDENTITY\s*\(\s*(\d+)\s*,\s*(\d+)\s*\)\s*;?\s*$", Options);
 
-        private static readonly Regex AlterColumn = new Regex(@"^\s*ALTER\s+TABLE\s+\S+\s+(?:ALTER\s+COLUMN|ADD\s+CONSTRAINT|DROP\s+CONSTRAINT)\b", Options);
+        private static readonly Regex AlterColumnOrConstraint = new Regex(@"^\s*ALTER\s+TABLE\s+\S+\s+(?:ALTER\s+COLUMN|ADD\s+CONSTRAINT|DROP\s+CONSTRAINT)\b", Options);
 
         private static readonly Regex IdentityColumn = new Regex(@"\bint\s+IDENTITY\s*\([^)]*\)\s+NOT\s+NULL\s+PRIMARY\s+KEY", Options);
 
@@ -49,14 +49,14 @@ namespace FluentMigrator.Runner.Processors.SqlServer
                 return $"DELETE FROM sqlite_sequence WHERE name = '{reseed.Groups[1].Value}'; INSERT INTO sqlite_sequence (name, seq) VALUES ('{reseed.Groups[1].Value}', {last})";
             }
 
-            if (AlterColumn.IsMatch(sql) || IdentityInsert.IsMatch(sql))
+            if (AlterColumnOrConstraint.IsMatch(sql) || IdentityInsert.IsMatch(sql))
                 return NoOp;
 
             var rename = RenameTable.Match(sql);
             if (rename.Success)
                 return $"ALTER TABLE [{rename.Groups[1].Value}] RENAME TO [{rename.Groups[2].Value}]";
 
-            // An identity key is SQLite's AUTOINCREMENT key; a rowversion gets a value where a row is written.
+            // An identity key is SQLite's AUTOINCREMENT key; a rowversion column gets 0 where a row is written without one.
             sql = IdentityColumn.Replace(sql, "INTEGER NOT NULL PRIMARY KEY AUTOINCREMENT");
             sql = RowVersion.Replace(sql, "rowversion NOT NULL DEFAULT 0");
             sql = DeleteWithoutFrom.Replace(sql, "$1DELETE FROM ");
