@@ -85,7 +85,7 @@ namespace Huxley.DataUpgrader.Tests
         }
 
         [Fact]
-        public void Settings_steps_set_help_super_funds_and_linked_accounts()
+        public void Settings_steps_set_help_super_funds_e_invoice_events_and_linked_accounts()
         {
             using var file = CompanyFile.At69();
 
@@ -97,6 +97,8 @@ namespace Huxley.DataUpgrader.Tests
             Assert.Equal("1,0", file.Scalar("SELECT group_concat(IsPaySuperFund) FROM (SELECT IsPaySuperFund FROM SuperannuationFund ORDER BY RecordID)"));
 
             file.Upgrade(276);
+            // 214, 218: one e-invoice event for the event sent as an e-invoice.
+            Assert.Equal(1L, file.Scalar("SELECT COUNT(*) FROM EInvoiceEvent WHERE BusinessEventId = 10 AND StatusCode = 'INTRNL_SENT_AS_EINVOICE'"));
             // 276: the three equity and bank linked accounts, in the order of its steps.
             Assert.Equal("40,41,42", file.Scalar("SELECT group_concat(AccountIndex) FROM (SELECT AccountIndex FROM CompanyDefaultAccount WHERE AccountIndex >= 40 ORDER BY RecordID)"));
         }

@@ -41,7 +41,7 @@ CREATE TABLE [EmployeePayrollDetails] ([RecordID] INTEGER PRIMARY KEY AUTOINCREM
 CREATE TABLE [EmployeeTerminationDetails] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
 CREATE TABLE [EmploymentClassification] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
 CREATE TABLE [EtpDetails] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
-CREATE TABLE [EventProperty] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Name] TEXT, [ValueInt] INTEGER, [Type] INTEGER, [BusinessEventId] INTEGER);
+CREATE TABLE [EventProperty] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [Name] TEXT, [ValueInt] INTEGER, [Type] INTEGER, [BusinessEventId] INTEGER, [ValueBool] BIT);
 CREATE TABLE [IdentifierSequence] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [SequenceNumberId] INTEGER, [EventType] INTEGER, [FormatSpecifier] TEXT, [MaxValue] NUMERIC, [Prefix] TEXT, [Type] INTEGER);
 CREATE TABLE [InventoriedItem] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0);
 CREATE TABLE [InventoryPool] ([RecordID] INTEGER PRIMARY KEY AUTOINCREMENT, [ChangeCtr] rowversion NOT NULL DEFAULT 0, [ItemId] INTEGER, [Quantity] NUMERIC, [IsClosed] BIT);
@@ -137,3 +137,5 @@ INSERT INTO [Card] ([RecordID], [Name], [Name2], [CardType]) VALUES (20, 'Smith'
 INSERT INTO [EmployeePayrollDetails] ([RecordID], [EmployeeId]) VALUES (1, 20);
 INSERT INTO [BusinessEvent] ([RecordID], [DateOccurred], [CardId], [Type]) VALUES (30, '2013-07-15T00:00:00', 20, 9);
 INSERT INTO [EmployeePaymentEventLine] ([RecordID], [EmployeePaymentEventId], [PayrollCategoryId], [Type], [Amount], [Hours]) VALUES (1, 30, 1, 1, 150, 8);
+-- 214, 218: an event sent as an e-invoice gets its e-invoice event, once.
+INSERT INTO [EventProperty] ([RecordID], [Name], [ValueBool], [BusinessEventId]) VALUES (1, 'SentAsEInvoice', 1, 10);
