@@ -23,32 +23,32 @@ namespace VALNEVIK.Huxley.DataUpgrader
         /// <summary>Applies the pending upgrades up to and including version; 0 means the newest.</summary>
         public void Upgrade(long version = 0)
         {
-            using (var services = RunnerContextBuilder.Build(_connectionString, _dbProvider))
-            using (var scope = services.CreateScope())
+            WithRunner<IMigrationRunner, bool>(runner =>
             {
-                var runner = scope.ServiceProvider.GetRequiredService<IMigrationRunner>();
                 if (version == 0)
                     runner.MigrateUp();
                 else
                     runner.MigrateUp(version);
-            }
+                return true;
+            });
         }
 
         public long GetCurrentDbVersion()
         {
-            using (var services = RunnerContextBuilder.Build(_connectionString, _dbProvider))
-            using (var scope = services.CreateScope())
-            {
-                return scope.ServiceProvider.GetRequiredService<IVersionLoader>().VersionInfo.Latest();
-            }
+            return WithRunner<IVersionLoader, long>(loader => loader.VersionInfo.Latest());
         }
 
         public long[] GetAvailableUpgradeVersions()
         {
+            return WithRunner<IMigrationInformationLoader, long[]>(loader => loader.LoadMigrations().Keys.OrderBy(v => v).ToArray());
+        }
+
+        private TResult WithRunner<TService, TResult>(Func<TService, TResult> use)
+        {
             using (var services = RunnerContextBuilder.Build(_connectionString, _dbProvider))
             using (var scope = services.CreateScope())
             {
-                return scope.ServiceProvider.GetRequiredService<IMigrationInformationLoader>().LoadMigrations().Keys.OrderBy(v => v).ToArray();
+                return use(scope.ServiceProvider.GetRequiredService<TService>());
             }
         }
     }
