@@ -53,9 +53,15 @@ namespace FluentMigrator
                 }
             }
 
+            return InvokeOn(_target, method, args);
+        }
+
+        /// <summary>Calls the proxied object, throwing what it throws.</summary>
+        internal static object InvokeOn(object target, MethodInfo method, object[] args)
+        {
             try
             {
-                return method.Invoke(_target, args);
+                return method.Invoke(target, args);
             }
             catch (TargetInvocationException e)
             {

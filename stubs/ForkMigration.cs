@@ -5,7 +5,6 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using FluentMigrator;
 using FluentMigrator.Expressions;
 using FluentMigrator.Infrastructure;
@@ -95,15 +94,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades
         {
             if (args?.Length == 1 && args[0] is UpdateDataExpression update && (update.Where == null || update.Where.Count == 0))
                 update.IsAllRows = true;
-            try
-            {
-                return method.Invoke(_processor, args);
-            }
-            catch (TargetInvocationException e)
-            {
-                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                throw;
-            }
+            return DbCommandProxy.InvokeOn(_processor, method, args);
         }
     }
 }

@@ -111,8 +111,10 @@ namespace FluentMigrator.Runner.Processors.SqlServer
         private static string LeftOperand(string sql, int index)
         {
             var end = sql.Substring(0, index).TrimEnd().Length - 1;
-            if (end < 0 || sql[end] == '\'')
-                return end < 0 ? "" : "'";
+            if (end < 0)
+                return "";
+            if (sql[end] == '\'')
+                return "'";
             if (sql[end] != ')')
                 return "";
             var depth = 0;

@@ -23,9 +23,12 @@ namespace FluentMigrator.Runner.Processors.SqlServer
     {
         public SqlServerCeProcessor(SQLiteDbFactory factory, SqlServerCeGenerator generator, ILogger<SQLiteProcessor> logger, IOptionsSnapshot<ProcessorOptions> options,
             IConnectionStringAccessor connectionStringAccessor, IServiceProvider serviceProvider)
-            : base(factory, generator, logger, options, connectionStringAccessor, serviceProvider, new SqlCeQuoter())
+            : base(factory, generator, logger, options, connectionStringAccessor, serviceProvider, generator.SqlCeQuoter)
         {
+            _quoter = generator.SqlCeQuoter;
         }
+
+        private readonly SqlCeQuoter _quoter;
 
         public override string DatabaseType => "SqlServerCe";
 
@@ -53,7 +56,7 @@ namespace FluentMigrator.Runner.Processors.SqlServer
             column.DefaultValue = new ColumnDefinition.UndefinedDefaultValue();
             column.IsNullable = true;
             base.Process(new CreateColumnExpression { SchemaName = expression.SchemaName, TableName = expression.TableName, Column = column });
-            Execute($"UPDATE [{expression.TableName}] SET [{column.Name}] = {new SqlCeQuoter().FormatSystemMethods(method)}");
+            Execute($"UPDATE [{expression.TableName}] SET [{column.Name}] = {_quoter.FormatSystemMethods(method)}");
         }
 
         // SQL CE names an index within its table, SQLite within the database: where the name is taken
@@ -139,9 +142,17 @@ namespace FluentMigrator.Runner.Processors.SqlServer
     public class SqlServerCeGenerator : SQLiteGenerator
     {
         public SqlServerCeGenerator()
-            : base(new SqlCeQuoter(), new SQLiteTypeMap(), new OptionsWrapper<GeneratorOptions>(new GeneratorOptions { CompatibilityMode = CompatibilityMode.LOOSE }))
+            : this(new SqlCeQuoter())
         {
         }
+
+        private SqlServerCeGenerator(SqlCeQuoter quoter)
+            : base(quoter, new SQLiteTypeMap(), new OptionsWrapper<GeneratorOptions>(new GeneratorOptions { CompatibilityMode = CompatibilityMode.LOOSE }))
+        {
+            SqlCeQuoter = quoter;
+        }
+
+        internal SqlCeQuoter SqlCeQuoter { get; }
 
         public override string GeneratorId => "SqlServerCe";
     }
