@@ -21,22 +21,6 @@ namespace Huxley.DataUpgrader.Tests
 
         public IUpgrader Upgrader => new Upgrader($"Data Source={Path}", DbProvider.SqlCe);
 
-        /// <summary>
-        /// Upgrades to version (0: the newest). Past 70 the Role table first gets the shape that
-        /// upgrades 71 and 311 write to (Data/Role_after_v70.sql says why).
-        /// </summary>
-        public void Upgrade(long version = 0)
-        {
-            if (Upgrader.GetCurrentDbVersion() < 70)
-            {
-                Upgrader.Upgrade(70);
-                if (version == 70)
-                    return;
-                Execute(Script("Role_after_v70.sql"));
-            }
-            Upgrader.Upgrade(version);
-        }
-
         private static string Script(string name) => File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", name));
 
         public void Execute(string sql)

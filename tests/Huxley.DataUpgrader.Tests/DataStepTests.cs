@@ -11,17 +11,17 @@ namespace Huxley.DataUpgrader.Tests
         {
             using var file = CompanyFile.At69();
 
-            file.Upgrade(98);
+            file.Upgrader.Upgrade(98);
             // 96: months within each register; 98: the July pay (period 1) replaces its register's activity, unbacked periods go to 0.
             Assert.Equal("0,1,2,0,1", file.Scalar("SELECT group_concat(Month) FROM (SELECT Month FROM EmployeePayrollCategoryRegister ORDER BY RecordID)"));
             Assert.Equal("150,0,0,0,0", file.Scalar("SELECT group_concat(Activity) FROM (SELECT Activity FROM EmployeePayrollCategoryRegister ORDER BY RecordID)"));
 
-            file.Upgrade(160);
+            file.Upgrader.Upgrade(160);
             // 148, 151: tax is PAYG withholding (2), wages stay 0; 157, 160: super after tax and redundancy super are
             // "not reportable" as 157 and 160 number it (1000), super guarantee is 23.
             Assert.Equal("0,2,1000,23,1000", file.Scalar("SELECT group_concat(StpCategory) FROM (SELECT StpCategory FROM PayrollCategory WHERE RecordID <= 5 ORDER BY RecordID)"));
 
-            file.Upgrade(266);
+            file.Upgrader.Upgrade(266);
             Assert.Equal(DBNull.Value, file.Scalar("SELECT PrintOnPayAdvice FROM PayrollCategory WHERE RecordID = 6"));
             Assert.Equal(1L, file.Scalar("SELECT PrintOnPayAdvice FROM PayrollCategory WHERE RecordID = 1"));
         }
@@ -31,9 +31,9 @@ namespace Huxley.DataUpgrader.Tests
         {
             using var file = CompanyFile.At69();
 
-            file.Upgrade(83);
+            file.Upgrader.Upgrade(83);
             file.Execute("UPDATE sqlite_sequence SET seq = 1 WHERE name = 'PayRunTimesheetSelection'");
-            file.Upgrade(190);
+            file.Upgrader.Upgrade(190);
 
             // 84: an identity behind the table's highest id (7) is reseeded to follow it.
             Assert.Equal(7L, file.Scalar("SELECT seq FROM sqlite_sequence WHERE name = 'PayRunTimesheetSelection'"));
@@ -50,11 +50,11 @@ namespace Huxley.DataUpgrader.Tests
         {
             using var file = CompanyFile.At69();
 
-            file.Upgrade(132);
+            file.Upgrader.Upgrade(132);
             // 132: the rollback's lines, debit and credit flipped, on the adjustment that lost them.
             Assert.Equal("3:500:0,4:500:1", file.Scalar("SELECT group_concat(AccountId || ':' || Amount || ':' || IsCredit) FROM (SELECT * FROM BusinessEventLine WHERE ParentBusinessEventId = 10 ORDER BY LineNumber)"));
 
-            file.Upgrade(163);
+            file.Upgrader.Upgrade(163);
             file.Execute(@"INSERT INTO CompanyDefaultAccount (AccountIndex, AccountRecordId) VALUES (7, 1), (13, 2);
                 INSERT INTO CardBalanceForeign (CardId, ForeignCurrencyId, CurrentBalanceForeign) VALUES (20, 2, 999);
                 INSERT INTO AccountBalanceForeign (AccountId, ForeignCurrencyId, CurrentBalanceForeign) VALUES (1, 2, 0);
@@ -62,24 +62,24 @@ namespace Huxley.DataUpgrader.Tests
                     VALUES (20, 1, 2, 6, 300, 100, 200, 50), (20, 1, 2, 1, 70, 0, 70, 0);
                 INSERT INTO JournalTransaction (RecordID, ForeignCurrencyId, DateOccurred) VALUES (40, 2, '2014-08-01T00:00:00');
                 INSERT INTO JournalLine (JournalTransactionRecordId, AccountRecordId, Amount, IsCredit) VALUES (40, 1, 300, 0), (40, 1, 20, 1);");
-            file.Upgrade(164);
+            file.Upgrader.Upgrade(164);
             // 164: a sale's open amounts make the card's balances; the receivables account's debits less credits its local balance.
             Assert.Equal(200m, Convert.ToDecimal(file.Scalar("SELECT CurrentBalanceLocal FROM CardBalanceForeign")));
             Assert.Equal(150m, Convert.ToDecimal(file.Scalar("SELECT CurrentBalanceForeign FROM CardBalanceForeign")));
             Assert.Equal(280m, Convert.ToDecimal(file.Scalar("SELECT CurrentBalanceLocal FROM AccountBalanceForeign")));
 
-            file.Upgrade(168);
+            file.Upgrader.Upgrade(168);
             // 165: identifiers of account type and four-digit number.
             Assert.Equal("3-3800", file.Scalar("SELECT Identifier FROM Account WHERE RecordID = 3"));
             file.Execute(@"INSERT INTO SaleOrder (RecordID, CachedTaxAmount, LastModified) VALUES (50, 10, '2020-01-01T00:00:00');
                 INSERT INTO SaleOrderLine (ParentSaleOrderId, Type, TaxTransactionId, Amount, UnitAmount, UnitAmountInclusive, UnitCount, PercentDiscount)
                     VALUES (50, 8, 1, 100, 50, 0, 2, 0), (50, 8, 1, 100, 50, 0, 4, 50);
                 INSERT INTO TaxTransactionComponent (TaxTransactionId, Amount, CalculatedTaxAmount, Type) VALUES (1, 10, 10, 1), (1, 4, 4, 5);");
-            file.Upgrade(169);
+            file.Upgrader.Upgrade(169);
             // 169: (amount + tax, less post-event components) / units / (1 - discount).
             Assert.Equal("55,55", file.Scalar("SELECT group_concat(UnitAmountInclusive) FROM (SELECT UnitAmountInclusive FROM SaleOrderLine ORDER BY RecordID)"));
 
-            file.Upgrade(238);
+            file.Upgrader.Upgrade(238);
             // 238: of two register rows for one account and month, the later goes.
             Assert.Equal("1,2", file.Scalar("SELECT group_concat(RecordID) FROM (SELECT RecordID FROM AccountRegister ORDER BY RecordID)"));
         }
@@ -89,14 +89,14 @@ namespace Huxley.DataUpgrader.Tests
         {
             using var file = CompanyFile.At69();
 
-            file.Upgrade(122);
+            file.Upgrader.Upgrade(122);
             file.Execute("UPDATE SuperannuationFund SET SuperProductName = 'Good Super' WHERE RecordID = 1; UPDATE CompanySettings SET SuperStatus = 20");
-            file.Upgrade(123);
+            file.Upgrader.Upgrade(123);
             // 103: internet help for every user; 123: with the file registered for super, funds with a product pay super.
             Assert.Equal(2L, file.Scalar("SELECT COUNT(*) FROM UserPreferences WHERE UseInternetHelp = 1"));
             Assert.Equal("1,0", file.Scalar("SELECT group_concat(IsPaySuperFund) FROM (SELECT IsPaySuperFund FROM SuperannuationFund ORDER BY RecordID)"));
 
-            file.Upgrade(276);
+            file.Upgrader.Upgrade(276);
             // 214, 218: one e-invoice event for the event sent as an e-invoice.
             Assert.Equal(1L, file.Scalar("SELECT COUNT(*) FROM EInvoiceEvent WHERE BusinessEventId = 10 AND StatusCode = 'INTRNL_SENT_AS_EINVOICE'"));
             // 276: the three equity and bank linked accounts, in the order of its steps.

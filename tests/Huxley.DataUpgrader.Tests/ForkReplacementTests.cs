@@ -12,7 +12,7 @@ namespace Huxley.DataUpgrader.Tests
             using var file = CompanyFile.At69();
             file.Execute("CREATE INDEX [IX_BusinessEvent_Type_RecordID] ON [BusinessEvent] ([Type])");
 
-            file.Upgrade(83);
+            file.Upgrader.Upgrade(83);
 
             Assert.Equal(83, file.Upgrader.GetCurrentDbVersion());
             Assert.Equal(0L, file.Scalar("SELECT COUNT(*) FROM sqlite_master WHERE name = 'IX_BusinessEvent_Type_RecordID'"));
@@ -22,10 +22,10 @@ namespace Huxley.DataUpgrader.Tests
         public void IfNotExists_keeps_an_index_that_exists_and_SqlAzureOnly_makes_none_elsewhere()
         {
             using var file = CompanyFile.At69();
-            file.Upgrade(154);
+            file.Upgrader.Upgrade(154);
             file.Execute("CREATE INDEX [IX_BusinessEvent_Type_CardId_ReferenceForCard_RecordID_WITH_INCLUDES] ON [BusinessEvent] ([Type])");
 
-            file.Upgrade(155);
+            file.Upgrader.Upgrade(155);
 
             Assert.Equal(155, file.Upgrader.GetCurrentDbVersion());
             Assert.Equal("CREATE INDEX [IX_BusinessEvent_Type_CardId_ReferenceForCard_RecordID_WITH_INCLUDES] ON [BusinessEvent] ([Type])",
@@ -38,7 +38,7 @@ namespace Huxley.DataUpgrader.Tests
         {
             using var file = CompanyFile.At69();
 
-            file.Upgrade(89);
+            file.Upgrader.Upgrade(89);
 
             Assert.Equal("2010-01-01T00:00:00", file.Scalar("SELECT EffectiveDate FROM ElectronicReportingSpecification WHERE Version = '10.0'"));
             Assert.Equal(7L, file.Scalar("SELECT ElectronicReportingSpecificationDataTemplateId FROM ElectronicReportingSpecification WHERE Version = '11.0'"));
@@ -50,7 +50,7 @@ namespace Huxley.DataUpgrader.Tests
         {
             using var file = CompanyFile.At69();
 
-            file.Upgrade(201);
+            file.Upgrader.Upgrade(201);
 
             // Not both ARL forms excluded and pound mode, and a New Zealand licence: standard costs exclude tax.
             Assert.Equal(0L, file.Scalar("SELECT StandardCostTaxInclusive FROM PurchasedItem"));
@@ -61,7 +61,7 @@ namespace Huxley.DataUpgrader.Tests
         {
             using var file = CompanyFile.At69();
 
-            file.Upgrade(70);
+            file.Upgrader.Upgrade(70);
 
             // 70 inserts the Administrator role, then its step gives it to the Administrator user.
             Assert.Equal(1L, file.Scalar("SELECT COUNT(*) FROM UserRole JOIN Role ON Role.RecordID = UserRole.RoleId WHERE UserRole.UserId = 1 AND Role.Name = 'Administrator'"));
@@ -72,10 +72,10 @@ namespace Huxley.DataUpgrader.Tests
         public void WithConnection_step_writes_in_the_upgrades_transaction()
         {
             using var file = CompanyFile.At69();
-            file.Upgrade(104);
+            file.Upgrader.Upgrade(104);
             file.Execute("CREATE TRIGGER [Refuse] BEFORE UPDATE ON [IdentifierSequence] BEGIN SELECT RAISE(ABORT, 'refused'); END");
 
-            Assert.ThrowsAny<Exception>(() => file.Upgrade(105));
+            Assert.ThrowsAny<Exception>(() => file.Upgrader.Upgrade(105));
 
             // 105's step had added a sequence number before its update was refused: it is rolled back.
             Assert.Equal(104, file.Upgrader.GetCurrentDbVersion());

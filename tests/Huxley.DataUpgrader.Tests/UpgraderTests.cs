@@ -22,10 +22,14 @@ namespace Huxley.DataUpgrader.Tests
         {
             using var file = CompanyFile.At69();
 
-            file.Upgrade();
+            file.Upgrader.Upgrade();
 
             Assert.Equal(325, file.Upgrader.GetCurrentDbVersion());
             Assert.Equal(217L, file.Scalar("SELECT COUNT(*) FROM DbVersionInfo"));
+            // 70's Administrator, 71's eight roles and 311's Field, all built in; 308 numbers Field by its id.
+            Assert.Equal("Administrator:1,Accountant/Bookkeeper:1,Sales:1,Purchases:1,Payroll:1,Time Billing:1,Inventory management:1,Banking:1,Cards:1,Field:1",
+                file.Scalar("SELECT group_concat(Name || ':' || IsSystem) FROM (SELECT Name, IsSystem FROM Role ORDER BY RecordID)"));
+            Assert.Equal(10L, file.Scalar("SELECT SystemRoleEnum FROM Role WHERE Name = 'Field'"));
         }
 
         [Fact]

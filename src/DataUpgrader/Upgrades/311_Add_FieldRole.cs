@@ -23,7 +23,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0311
                     {
                         Name = "Field",
                         Description = "Limited access for Field functions",
-                        IsSystemRole = true,
+                        IsSystem = true,
                         SystemRoleEnum = 10,
                     });
         }

@@ -39,7 +39,7 @@ public class V71Upgrade : VersionUpgrade
               {
                   Name                = "Accountant/Bookkeeper",
                   Description         = "Full Access to all functions and most setup options",
-                  AnyVALNEVIKSecurityRole = true
+                  IsSystem            = true
               } );
 
         Insert.IntoTable( RoleTable )
@@ -47,7 +47,7 @@ public class V71Upgrade : VersionUpgrade
               {
                   Name                = "Sales",
                   Description         = "Full Access to all Sales functions",
-                  AnyVALNEVIKSecurityRole = true
+                  IsSystem            = true
               } );
 
         Insert.IntoTable( RoleTable )
@@ -55,7 +55,7 @@ public class V71Upgrade : VersionUpgrade
               {
                   Name                = "Purchases",
                   Description         = "Full Access to all Purchases functions",
-                  AnyVALNEVIKSecurityRole = true
+                  IsSystem            = true
               } );
 
         Insert.IntoTable( RoleTable )
@@ -63,7 +63,7 @@ public class V71Upgrade : VersionUpgrade
               {
                   Name                = "Payroll",
                   Description         = "Full Access to all Payroll functions",
-                  AnyVALNEVIKSecurityRole = true
+                  IsSystem            = true
               } );
 
         Insert.IntoTable( RoleTable )
@@ -71,7 +71,7 @@ public class V71Upgrade : VersionUpgrade
               {
                   Name                = "Time Billing",
                   Description         = "Full Access to all Time Billing functions",
-                  AnyVALNEVIKSecurityRole = true
+                  IsSystem            = true
               } );
 
         Insert.IntoTable( RoleTable )
@@ -79,7 +79,7 @@ public class V71Upgrade : VersionUpgrade
               {
                   Name                = "Inventory management",
                   Description         = "Full Access to all Inventory functions",
-                  AnyVALNEVIKSecurityRole = true
+                  IsSystem            = true
               } );
 
         Insert.IntoTable( RoleTable )
@@ -87,7 +87,7 @@ public class V71Upgrade : VersionUpgrade
               {
                   Name                = "Banking",
                   Description         = "Full Access to all Banking functions",
-                  AnyVALNEVIKSecurityRole = true
+                  IsSystem            = true
               } );
 
         Insert.IntoTable( RoleTable )
@@ -95,7 +95,7 @@ public class V71Upgrade : VersionUpgrade
               {
                   Name                = "Cards",
                   Description         = "Full Access to all Cards functions",
-                  AnyVALNEVIKSecurityRole = true
+                  IsSystem            = true
               } );
     }
 
