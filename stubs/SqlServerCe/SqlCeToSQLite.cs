@@ -1,13 +1,14 @@
 // Part of the SQL CE stand-in (SqlServerCeProcessor.cs): maps to SQLite the SQL CE statements and
 // features that SQLite lacks and the upgrades' SqlCe path sends. Everything else passes unchanged.
 using System;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
 namespace FluentMigrator.Runner.Processors.SqlServer
 {
     public static class SqlCeToSQLite
     {
-        /// <summary>A statement that does nothing, for what SQLite can't alter.</summary>
+        /// <summary>A statement that does nothing, for what SQLite can't alter (default constraints, foreign keys).</summary>
         public const string NoOp = "SELECT 0 WHERE 0";
 
         private const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
@@ -15,6 +16,15 @@ namespace FluentMigrator.Runner.Processors.SqlServer
         private static readonly Regex Top = new Regex(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*(?:\(\s*(\d+)\s*\)|(\d+))", Options);
 
         private static readonly Regex Reseed = new Regex(@"^\s*ALTER\s+TABLE\s+\[?(\w+)\]?\s+ALTER\s+COLUMN\s+\[?\w+\]?\s+IDENTITY\s*\(\s*(\d+)\s*,\s*(\d+)\s*\)\s*;?\s*$", Options);
+
+        /// <summary>A column's change of type and nullability: table, column, and its new type with any NULL or NOT NULL.</summary>
+        public static readonly Regex AlterColumn = new Regex(@"^\s*ALTER\s+TABLE\s+\[?(\w+)\]?\s+ALTER\s+COLUMN\s+\[?(\w+)\]?\s+(?!SET\b|DROP\b|IDENTITY\b)(.*?)\s*;?\s*$", Options | RegexOptions.Singleline);
+
+        /// <summary>A SUM of one column with its name in the result: the column, and the name.</summary>
+        public static readonly Regex SumOfColumn = new Regex(@"\bSUM\s*\(\s*(?:\w+\.)?\[?(\w+)\]?\s*\)\s+AS\s+\[?(\w+)\]?", Options);
+
+        /// <summary>A table that a query reads, after FROM or JOIN.</summary>
+        public static readonly Regex TableOfQuery = new Regex(@"\b(?:FROM|JOIN)\s+\[?(\w+)\]?", Options);
 
         private static readonly Regex AlterColumnOrConstraint = new Regex(@"^\s*ALTER\s+TABLE\s+\S+\s+(?:ALTER\s+COLUMN|ADD\s+CONSTRAINT|DROP\s+CONSTRAINT)\b", Options);
 
@@ -89,6 +99,36 @@ namespace FluentMigrator.Runner.Processors.SqlServer
             }
 
             return sql;
+        }
+
+        /// <summary>The items of a comma-separated list, split at the commas outside parentheses, strings and [names].</summary>
+        public static List<string> SplitList(string list)
+        {
+            var items = new List<string>();
+            var depth = 0;
+            var start = 0;
+            char? quote = null;
+            for (var i = 0; i < list.Length; i++)
+            {
+                var c = list[i];
+                if (quote != null)
+                    quote = c == quote ? null : quote;
+                else if (c == '\'' || c == '"')
+                    quote = c;
+                else if (c == '[')
+                    quote = ']';
+                else if (c == '(')
+                    depth++;
+                else if (c == ')')
+                    depth--;
+                else if (c == ',' && depth == 0)
+                {
+                    items.Add(list.Substring(start, i - start).Trim());
+                    start = i + 1;
+                }
+            }
+            items.Add(list.Substring(start).Trim());
+            return items;
         }
 
         /// <summary>Each '+' outside a string whose operand on either side is a string (a literal, SUBSTRING, or CAST to a character type) becomes '||'.</summary>

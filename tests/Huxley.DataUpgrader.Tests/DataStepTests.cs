@@ -60,8 +60,9 @@ namespace Huxley.DataUpgrader.Tests
                 INSERT INTO AccountBalanceForeign (AccountId, ForeignCurrencyId, CurrentBalanceForeign) VALUES (1, 2, 0);
                 INSERT INTO BusinessEvent (CardId, AccountId, ForeignCurrencyId, Type, CachedAmount, AppliedAmount, CachedAmountForeign, AppliedAmountForeign)
                     VALUES (20, 1, 2, 6, 300, 100, 200, 50), (20, 1, 2, 1, 70, 0, 70, 0);
-                INSERT INTO JournalTransaction (RecordID, ForeignCurrencyId, DateOccurred) VALUES (40, 2, '2014-08-01T00:00:00');
-                INSERT INTO JournalLine (JournalTransactionRecordId, AccountRecordId, Amount, IsCredit) VALUES (40, 1, 300, 0), (40, 1, 20, 1);");
+                INSERT INTO JournalTransaction (RecordID, ForeignCurrencyId, DateOccurred, UserId, SessionId, AuditDateOccurred, AuditOperationType, RowIntegrity)
+                    VALUES (40, 2, '2014-08-01T00:00:00', 1, '00000000-0000-0000-0000-000000000001', '2014-08-01T00:00:00', 1, x'00');
+                INSERT INTO JournalLine (JournalTransactionRecordId, AccountRecordId, Amount, AmountForeign, IsCredit) VALUES (40, 1, 300, 200, 0), (40, 1, 20, 10, 1);");
             file.Upgrader.Upgrade(164);
             // 164: a sale's open amounts make the card's balances; the receivables account's debits less credits its local balance.
             Assert.Equal(200m, Convert.ToDecimal(file.Scalar("SELECT CurrentBalanceLocal FROM CardBalanceForeign")));
@@ -71,10 +72,11 @@ namespace Huxley.DataUpgrader.Tests
             file.Upgrader.Upgrade(168);
             // 165: identifiers of account type and four-digit number.
             Assert.Equal("3-3800", file.Scalar("SELECT Identifier FROM Account WHERE RecordID = 3"));
-            file.Execute(@"INSERT INTO SaleOrder (RecordID, CachedTaxAmount, LastModified) VALUES (50, 10, '2020-01-01T00:00:00');
+            file.Execute(@"INSERT INTO SaleOrder (RecordID, CachedTaxAmount, CachedAmountForeign, CachedTaxAmountForeign, LastModified) VALUES (50, 10, 0, 0, '2020-01-01T00:00:00');
                 INSERT INTO SaleOrderLine (ParentSaleOrderId, Type, TaxTransactionId, Amount, UnitAmount, UnitAmountInclusive, UnitCount, PercentDiscount)
                     VALUES (50, 8, 1, 100, 50, 0, 2, 0), (50, 8, 1, 100, 50, 0, 4, 50);
-                INSERT INTO TaxTransactionComponent (TaxTransactionId, Amount, CalculatedTaxAmount, Type) VALUES (1, 10, 10, 1), (1, 4, 4, 5);");
+                INSERT INTO TaxTransactionComponent (TaxTransactionId, Amount, CalculatedTaxAmount, Type, AmountForeign, ThresholdForeign, TaxBasisAmountForeign, CalculatedTaxAmountForeign)
+                    VALUES (1, 10, 10, 1, 0, 0, 0, 0), (1, 4, 4, 5, 0, 0, 0, 0);");
             file.Upgrader.Upgrade(169);
             // 169: (amount + tax, less post-event components) / units / (1 - discount).
             Assert.Equal("55,55", file.Scalar("SELECT group_concat(UnitAmountInclusive) FROM (SELECT UnitAmountInclusive FROM SaleOrderLine ORDER BY RecordID)"));
