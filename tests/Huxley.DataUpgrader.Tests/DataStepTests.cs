@@ -20,6 +20,8 @@ namespace Huxley.DataUpgrader.Tests
             // 148, 151: tax is PAYG withholding (2), wages stay 0; 157, 160: super after tax and redundancy super are
             // "not reportable" as 157 and 160 number it (1000), super guarantee is 23.
             Assert.Equal("0,2,1000,23,1000", file.Scalar("SELECT group_concat(StpCategory) FROM (SELECT StpCategory FROM PayrollCategory WHERE RecordID <= 5 ORDER BY RecordID)"));
+            // 143: a file with payment summary fields gets the field of exempt fringe benefits, shown fifth.
+            Assert.Equal("Gross Payments:1,Exempt Reportable Fringe Benefit:5", file.Scalar("SELECT group_concat(Name || ':' || DisplayOrder) FROM (SELECT * FROM ReportablePaymentSummaryField ORDER BY RecordID)"));
 
             file.Upgrader.Upgrade(266);
             Assert.Equal(DBNull.Value, file.Scalar("SELECT PrintOnPayAdvice FROM PayrollCategory WHERE RecordID = 6"));
@@ -50,7 +52,14 @@ namespace Huxley.DataUpgrader.Tests
         {
             using var file = CompanyFile.At69();
 
+            file.Upgrader.Upgrade(84);
+            file.Execute(@"INSERT INTO BankFeedRuleAllocation (RecordID, BankFeedRuleId, AccountId, TaxCodeId, TaxInclusive, AllocationType, AllocationValue, LineNumber, UseDefaultTaxCode)
+                VALUES (1, 1, 4, 5, 0, 0, 100, 1, 1), (2, 1, 4, 6, 0, 0, 100, 2, 0);");
             file.Upgrader.Upgrade(132);
+            // 85: an allocation on the default tax code keeps no tax code of its own.
+            Assert.Equal("1:-,2:6", file.Scalar("SELECT group_concat(RecordID || ':' || ifnull(TaxCodeId, '-')) FROM (SELECT * FROM BankFeedRuleAllocation ORDER BY RecordID)"));
+            // 110: the inventoried item's line takes location 1, the other line none.
+            Assert.Equal("1:1,2:-", file.Scalar("SELECT group_concat(RecordID || ':' || ifnull(LocationId, '-')) FROM (SELECT * FROM SaleOrderLine ORDER BY RecordID)"));
             // 132: the rollback's lines, debit and credit flipped, on the adjustment that lost them.
             Assert.Equal("3:500:0,4:500:1", file.Scalar("SELECT group_concat(AccountId || ':' || Amount || ':' || IsCredit) FROM (SELECT * FROM BusinessEventLine WHERE ParentBusinessEventId = 10 ORDER BY LineNumber)"));
 
@@ -81,13 +90,31 @@ namespace Huxley.DataUpgrader.Tests
             // 169: (amount + tax, less post-event components) / units / (1 - discount).
             Assert.Equal("55,55", file.Scalar("SELECT group_concat(UnitAmountInclusive) FROM (SELECT UnitAmountInclusive FROM SaleOrderLine ORDER BY RecordID)"));
 
+            file.Upgrader.Upgrade(192);
+            file.Execute(@"INSERT INTO JournalLine (JournalTransactionRecordId, AccountRecordId, Amount, AmountForeign, IsCredit, UnitCount) VALUES (1, 4, 10, 0, 0, 2), (1, 4, 20, 0, 0, 3);
+                UPDATE CompanySettings SET ExcludeARLForms = 1");
             file.Upgrader.Upgrade(238);
-            // 238: of two register rows for one account and month, the later goes.
-            Assert.Equal("1,2", file.Scalar("SELECT group_concat(RecordID) FROM (SELECT RecordID FROM AccountRegister ORDER BY RecordID)"));
+            // 193: August's units on the expense account roll up to its header account's register too.
+            Assert.Equal("4:5,8:5", file.Scalar("SELECT group_concat(AccountId || ':' || UnitCount) FROM (SELECT * FROM AccountRegister WHERE UnitCount IS NOT NULL ORDER BY RecordID)"));
+            // 196: the quote that a sale was made from is accepted, the other stays open.
+            Assert.Equal("3,1", file.Scalar("SELECT group_concat(Status) FROM (SELECT Status FROM SaleQuote ORDER BY RecordID)"));
+            // 198: in New Zealand, excluding ARL forms, unused GST Collected and Paid go with their rows; GOI leaves the GST return.
+            Assert.Equal("GST Balance", file.Scalar("SELECT group_concat(AccountName) FROM Account WHERE AccountName LIKE 'GST%'"));
+            Assert.Equal("7,7", file.Scalar("SELECT group_concat(AccountId) FROM (SELECT AccountId FROM AccountBudget UNION ALL SELECT AccountId FROM AccountBalance)"));
+            Assert.Equal("GOI:0,GST:1", file.Scalar("SELECT group_concat(Code || ':' || IncludeInGstReturn) FROM (SELECT * FROM TaxCode ORDER BY RecordID)"));
+            // 238: of two register rows for one account and month, the later goes; 198 took account 6's.
+            Assert.Equal("1,2,4,5", file.Scalar("SELECT group_concat(RecordID) FROM (SELECT RecordID FROM AccountRegister ORDER BY RecordID)"));
+
+            file.Upgrader.Upgrade(289);
+            file.Execute(@"INSERT INTO BusinessEvent (RecordID, Type, TransactionSource, CustomerPaymentId) VALUES (70, 6, 3, NULL), (71, 4, NULL, 70), (72, 6, 7, NULL), (73, 5, NULL, NULL);
+                INSERT INTO BusinessEventLine (ParentBusinessEventId, Type, OriginalEventId) VALUES (73, 55, 72);");
+            file.Upgrader.Upgrade(290);
+            // 290: a payment takes its customer payment's transaction source, a deposit its original event's.
+            Assert.Equal("71:3,73:7", file.Scalar("SELECT group_concat(RecordID || ':' || TransactionSource) FROM (SELECT * FROM BusinessEvent WHERE RecordID IN (71, 73) ORDER BY RecordID)"));
         }
 
         [Fact]
-        public void Settings_steps_set_help_super_funds_e_invoice_events_and_linked_accounts()
+        public void Settings_steps_set_help_super_funds_form_settings_e_invoice_events_and_linked_accounts()
         {
             using var file = CompanyFile.At69();
 
@@ -98,7 +125,17 @@ namespace Huxley.DataUpgrader.Tests
             Assert.Equal(2L, file.Scalar("SELECT COUNT(*) FROM UserPreferences WHERE UseInternetHelp = 1"));
             Assert.Equal("1,0", file.Scalar("SELECT group_concat(IsPaySuperFund) FROM (SELECT IsPaySuperFund FROM SuperannuationFund ORDER BY RecordID)"));
 
+            file.Upgrader.Upgrade(205);
+            file.Execute(@"INSERT INTO BankingDetails (RecordID, BankName, BankNumber, AccountName, AccountNumber) VALUES (1, 'Westpac', '030104', 'Acme Ltd', '0012345');
+                INSERT INTO FormPaymentSettings (RecordID, EnableDirectDeposit, EnableMail, BankingDetailsId) VALUES (1, 1, 0, 1);
+                INSERT INTO FormTemplateSettings (RecordID, BusinessDetailsOptions, FeatureColour, HeaderTextColour, LogoPlacementLeft, LogoSize, TemplateName, UseAddressEnvelopePosition, HeaderBusinessStyle)
+                    VALUES (1, 'Name,Phone', '#00AA00', '#FFFFFF', 1, 2, 'Plain', 0, 'Bold');");
             file.Upgrader.Upgrade(276);
+            // 206: the form's bank details are copied onto it, and its link to them cleared.
+            Assert.Equal("Westpac|030104|Acme Ltd|0012345|-", file.Scalar("SELECT BankName || '|' || BankNumber || '|' || AccountName || '|' || AccountNumber || '|' || ifnull(BankingDetailsId, '-') FROM FormPaymentSettings"));
+            // 264: the template's settings as one JSON configuration.
+            Assert.Equal("{\"BusinessDetailsOptions\":[\"Name\",\"Phone\"],\"FeatureColour\":\"#00AA00\",\"HeaderBusinessStyle\":\"Bold\",\"HeaderTextColour\":\"#FFFFFF\",\"LogoPlacementLeft\":true,\"LogoSize\":2,\"UseAddressEnvelopePosition\":false,\"CompanyImageId\":null}",
+                file.Scalar("SELECT Configuration FROM FormTemplateSettings"));
             // 214, 218: one e-invoice event for the event sent as an e-invoice.
             Assert.Equal(1L, file.Scalar("SELECT COUNT(*) FROM EInvoiceEvent WHERE BusinessEventId = 10 AND StatusCode = 'INTRNL_SENT_AS_EINVOICE'"));
             // 276: the three equity and bank linked accounts, in the order of its steps.

@@ -142,3 +142,21 @@ INSERT INTO [BusinessEvent] ([RecordID], [DateOccurred], [CardId], [Type]) VALUE
 INSERT INTO [EmployeePaymentEventLine] ([RecordID], [EmployeePaymentEventId], [PayrollCategoryId], [Type], [Amount], [Hours]) VALUES (1, 30, 1, 1, 150, 8);
 -- 214, 218: an event sent as an e-invoice gets its e-invoice event, once.
 INSERT INTO [EventProperty] ([RecordID], [Name], [ValueBool], [BusinessEventId]) VALUES (1, 'SentAsEInvoice', 1, 10);
+-- 110: a sale line of an inventoried item gets the first location; one of an item not inventoried loses its location.
+INSERT INTO [InventoriedItem] ([RecordID], [ItemId]) VALUES (1, 100);
+INSERT INTO [SaleOrderLine] ([RecordID], [ParentSaleOrderId], [ItemId], [LocationId]) VALUES (1, 51, 100, NULL), (2, 51, 101, 2);
+-- 143: a file with payment summary fields gets the field of exempt fringe benefits.
+INSERT INTO [ReportablePaymentSummaryField] ([RecordID], [Version], [Name], [DisplayOrder]) VALUES (1, 1, 'Gross Payments', 1);
+-- 193: an expense account under a header account, each with a register row for August 2014.
+INSERT INTO [Account] ([RecordID], [AcctType], [AccountNumber], [AccountName]) VALUES (8, 6, 6000, 'Expenses');
+UPDATE [Account] SET [ParentPtr] = 8 WHERE [RecordID] = 4;
+INSERT INTO [AccountRegister] ([RecordID], [Year], [Month], [AccountId]) VALUES (4, 2014, 8, 4), (5, 2014, 8, 8);
+-- 196: the quote that a sale was made from is accepted (3); the other keeps its status.
+INSERT INTO [SaleQuote] ([RecordID], [Status], [CachedAmountForeign], [CachedTaxAmountForeign]) VALUES (1, 1, 0, 0), (2, 1, 0, 0);
+INSERT INTO [BusinessEvent] ([RecordID], [DateOccurred], [Type], [SourceSaleQuoteId]) VALUES (12, '2014-08-01T00:00:00', 6, 1);
+-- 198: GST Collected and GST Paid, unused and with nothing on them, beside GST Balance; GOI counts in the GST return.
+INSERT INTO [Account] ([RecordID], [AcctType], [AccountNumber], [AccountName]) VALUES (5, 2, 2310, 'GST Collected'), (6, 2, 2330, 'GST Paid'), (7, 2, 2300, 'GST Balance');
+INSERT INTO [AccountBudget] ([RecordID], [AccountId], [Amount]) VALUES (1, 5, 0), (2, 7, 100);
+INSERT INTO [AccountBalance] ([RecordID], [AccountId], [CurrentBalance]) VALUES (1, 5, 0), (2, 6, 0), (3, 7, 100);
+INSERT INTO [AccountRegister] ([RecordID], [Year], [Month], [AccountId], [Activity], [Adjustment]) VALUES (6, 2014, 8, 6, 0, 0);
+INSERT INTO [TaxCode] ([RecordID], [Code], [IncludeInGstReturn]) VALUES (1, 'GOI', 1), (2, 'GST', 1);
