@@ -55,8 +55,7 @@ namespace FluentMigrator.Runner.Processors.SqlServer
             var reseed = Reseed.Match(sql);
             if (reseed.Success)
             {
-                var last = long.Parse(reseed.Groups[2].Value) - long.Parse(reseed.Groups[3].Value);
-                return $"DELETE FROM sqlite_sequence WHERE name = '{reseed.Groups[1].Value}'; INSERT INTO sqlite_sequence (name, seq) VALUES ('{reseed.Groups[1].Value}', {last})";
+                return SetSequence(reseed.Groups[1].Value, long.Parse(reseed.Groups[2].Value) - long.Parse(reseed.Groups[3].Value));
             }
 
             if (AlterColumnOrConstraint.IsMatch(sql) || IdentityInsert.IsMatch(sql))
@@ -99,6 +98,12 @@ namespace FluentMigrator.Runner.Processors.SqlServer
             }
 
             return sql;
+        }
+
+        /// <summary>SQLite's statements that make last the value that the table's AUTOINCREMENT key has given.</summary>
+        public static string SetSequence(string table, object last)
+        {
+            return $"DELETE FROM sqlite_sequence WHERE name = '{table}'; INSERT INTO sqlite_sequence (name, seq) VALUES ('{table}', {last})";
         }
 
         /// <summary>The items of a comma-separated list, split at the commas outside parentheses, strings and [names].</summary>

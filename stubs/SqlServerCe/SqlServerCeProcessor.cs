@@ -81,7 +81,7 @@ namespace FluentMigrator.Runner.Processors.SqlServer
             var sequence = ExecuteAsIs($"SELECT seq FROM sqlite_sequence WHERE name = '{table}'", c => c.ExecuteScalar());
             ExecuteAsIs($"CREATE TABLE [{rebuilt}] ({string.Join(", ", entries)}); INSERT INTO [{rebuilt}] SELECT * FROM [{table}]; " +
                 $"DROP TABLE [{table}]; ALTER TABLE [{rebuilt}] RENAME TO [{table}]; " + string.Concat(objects.Select(o => o + "; ")) +
-                (sequence == null ? "" : $"DELETE FROM sqlite_sequence WHERE name = '{table}'; INSERT INTO sqlite_sequence (name, seq) VALUES ('{table}', {sequence})"),
+                (sequence == null ? "" : SqlCeToSQLite.SetSequence(table, sequence)),
                 c => c.ExecuteNonQuery());
         }
 
