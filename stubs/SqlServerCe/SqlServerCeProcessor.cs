@@ -251,7 +251,7 @@ namespace FluentMigrator.Runner.Processors.SqlServer
 
         public override string FormatSystemMethods(SystemMethods value)
         {
-            return value == SystemMethods.NewGuid || value == SystemMethods.NewSequentialId ? NewGuid : base.FormatSystemMethods(value);
+            return value == SystemMethods.NewGuid ? NewGuid : base.FormatSystemMethods(value);
         }
     }
 }

@@ -30,6 +30,9 @@ namespace Huxley.DataUpgrader.Tests
             Assert.Equal("Administrator:1,Accountant/Bookkeeper:1,Sales:1,Purchases:1,Payroll:1,Time Billing:1,Inventory management:1,Banking:1,Cards:1,Field:1",
                 file.Scalar("SELECT group_concat(Name || ':' || IsSystem) FROM (SELECT Name, IsSystem FROM Role ORDER BY RecordID)"));
             Assert.Equal(10L, file.Scalar("SELECT SystemRoleEnum FROM Role WHERE Name = 'Field'"));
+            // 286: a draft stored without its date gets the current date and time.
+            file.Execute("INSERT INTO DraftEntity (Type) VALUES (1)");
+            Assert.Equal(1L, file.Scalar("SELECT COUNT(*) FROM DraftEntity WHERE datetime(DateOccurred) IS NOT NULL"));
         }
 
         [Fact]

@@ -144,10 +144,10 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0139
             Alter.Table(CurrencyTable).AddColumn("Name").AsString(CurrencyNameStringSize).Nullable();
 
             Alter.Table(CurrencyTable).AddColumn("ManualExchangeRate").AsDecimal(19, 8).NotNullable().WithDefaultValue(1);
-            Alter.Table(CurrencyTable).AddColumn("ManualExchangeRateLastUpdated").AsDateTime().NotNullable().WithDefaultValue(SystemMethods.NewSequentialId);
+            Alter.Table(CurrencyTable).AddColumn("ManualExchangeRateLastUpdated").AsDateTime().NotNullable().WithDefaultValue(SystemMethods.CurrentDateTime);
             
             Alter.Table(CurrencyTable).AddColumn("RetrievedExchangeRate").AsDecimal(19, 8).NotNullable().WithDefaultValue(1);
-            Alter.Table(CurrencyTable).AddColumn("RetrievedExchangeRateLastUpdated").AsDateTime().NotNullable().WithDefaultValue(SystemMethods.NewSequentialId);
+            Alter.Table(CurrencyTable).AddColumn("RetrievedExchangeRateLastUpdated").AsDateTime().NotNullable().WithDefaultValue(SystemMethods.CurrentDateTime);
             Alter.Table(CurrencyTable).AddColumn("IsActive").AsBoolean().NotNullable().WithDefaultValue(true);
 
             Execute.Sql("ALTER TABLE [Currency] ALTER COLUMN [Code] NVARCHAR(3) NOT NULL");

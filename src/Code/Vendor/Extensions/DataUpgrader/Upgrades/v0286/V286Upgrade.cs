@@ -87,7 +87,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0286
                 .WithColumn(CachedTaxAmountColumnName).AsDecimal(19, 6).Nullable()
                 .WithColumn(CachedTaxAmountForeignColumnName).AsDecimal(19, 6).Nullable()
                 .WithColumn(CommentColumnName).AsString(2000).Nullable()
-                .WithColumn(DateOccurredColumnName).AsDateTime().WithDefaultValue(SystemMethods.NewSequentialId)
+                .WithColumn(DateOccurredColumnName).AsDateTime().WithDefaultValue(SystemMethods.CurrentDateTime)
                 .WithColumn(DescriptionColumnName).AsString(255).Nullable()
                 .WithColumn(DraftStateColumnName).AsInt16().WithDefaultValue(0).NotNullable()
                 .WithColumn(MemoColumnName).AsString(255).Nullable()
