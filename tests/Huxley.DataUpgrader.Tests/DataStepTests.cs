@@ -114,6 +114,19 @@ namespace Huxley.DataUpgrader.Tests
         }
 
         [Fact]
+        public void Gst_step_keeps_the_accounts_whose_balance_is_below_zero()
+        {
+            using var file = CompanyFile.At69();
+
+            file.Upgrader.Upgrade(192);
+            file.Execute("UPDATE CompanySettings SET ExcludeARLForms = 1; UPDATE AccountBalance SET CurrentBalance = -50 WHERE AccountId = 6");
+            file.Upgrader.Upgrade(198);
+            // 198: GST Paid's balance is not nil, so GST Collected and Paid stay, with their rows.
+            Assert.Equal("GST Collected,GST Paid,GST Balance", file.Scalar("SELECT group_concat(AccountName) FROM (SELECT AccountName FROM Account WHERE AccountName LIKE 'GST%' ORDER BY RecordID)"));
+            Assert.Equal("5,6,7", file.Scalar("SELECT group_concat(AccountId) FROM (SELECT AccountId FROM AccountBalance ORDER BY RecordID)"));
+        }
+
+        [Fact]
         public void Settings_steps_set_help_super_funds_form_settings_e_invoice_events_and_linked_accounts()
         {
             using var file = CompanyFile.At69();

@@ -128,7 +128,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0198
             foreach (var validationquery in validationqueries)
             {
                 var recordCount = processor.ExecuteQuery<T>(validationquery).FirstOrDefault();
-                if (recordCount != null && (decimal)Convert.ChangeType(recordCount, typeof(decimal)) > 0)
+                if (recordCount != null && (decimal)Convert.ChangeType(recordCount, typeof(decimal)) != 0)
                 {
                     return false;
                 }
