@@ -142,15 +142,16 @@ namespace Huxley.DataUpgrader.Tests
             file.Execute(@"INSERT INTO BankingDetails (RecordID, BankName, BankNumber, AccountName, AccountNumber) VALUES (1, 'Westpac', '030104', 'Acme Ltd', '0012345');
                 INSERT INTO FormPaymentSettings (RecordID, EnableDirectDeposit, EnableMail, BankingDetailsId) VALUES (1, 1, 0, 1);
                 INSERT INTO FormTemplateSettings (RecordID, BusinessDetailsOptions, FeatureColour, HeaderTextColour, LogoPlacementLeft, LogoSize, TemplateName, UseAddressEnvelopePosition, HeaderBusinessStyle)
-                    VALUES (1, 'Name,Phone', '#00AA00', '#FFFFFF', 1, 2, 'Plain', 0, 'Bold');");
+                    VALUES (1, 'Name,Phone', '#00AA00', '#FFFFFF', 1, 2, 'Plain', 0, 'Bold');
+                INSERT INTO EventProperty (Name, ValueBool, BusinessEventId) VALUES ('SentAsEInvoice', NULL, 11);");
             file.Upgrader.Upgrade(276);
             // 206: the form's bank details are copied onto it, and its link to them cleared.
             Assert.Equal("Westpac|030104|Acme Ltd|0012345|-", file.Scalar("SELECT BankName || '|' || BankNumber || '|' || AccountName || '|' || AccountNumber || '|' || ifnull(BankingDetailsId, '-') FROM FormPaymentSettings"));
             // 264: the template's settings as one JSON configuration.
             Assert.Equal("{\"BusinessDetailsOptions\":[\"Name\",\"Phone\"],\"FeatureColour\":\"#00AA00\",\"HeaderBusinessStyle\":\"Bold\",\"HeaderTextColour\":\"#FFFFFF\",\"LogoPlacementLeft\":true,\"LogoSize\":2,\"UseAddressEnvelopePosition\":false,\"CompanyImageId\":null}",
                 file.Scalar("SELECT Configuration FROM FormTemplateSettings"));
-            // 214, 218: one e-invoice event for the event sent as an e-invoice.
-            Assert.Equal(1L, file.Scalar("SELECT COUNT(*) FROM EInvoiceEvent WHERE BusinessEventId = 10 AND StatusCode = 'INTRNL_SENT_AS_EINVOICE'"));
+            // 214, 218: one e-invoice event for the event sent as an e-invoice, none for the one whose flag is unset.
+            Assert.Equal("10", file.Scalar("SELECT group_concat(BusinessEventId) FROM EInvoiceEvent WHERE StatusCode = 'INTRNL_SENT_AS_EINVOICE'"));
             // 276: the three equity and bank linked accounts, in the order of its steps.
             Assert.Equal("40,41,42", file.Scalar("SELECT group_concat(AccountIndex) FROM (SELECT AccountIndex FROM CompanyDefaultAccount WHERE AccountIndex >= 40 ORDER BY RecordID)"));
         }

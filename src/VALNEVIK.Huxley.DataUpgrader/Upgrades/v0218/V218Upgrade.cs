@@ -66,11 +66,11 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0218
             string rowAppDevKey = (rowData.Count == 1 && !DBNull.Value.Equals(rowData[0]["EInvoiceAPPInfo"])) ? (string)rowData[0]["EInvoiceAPPInfo"] : "";
             foreach (DataRow row in sentAsEInvoiceEvents.Tables[0].Rows)
             {
-                bool rowValue = (bool)row["ValueBool"];
+                object rowValue = row["ValueBool"];
                 int rowBusinessEventId = (int)row["BusinessEventId"];
                 if (!DBNull.Value.Equals(rowValue))
                 {
-                    if (rowValue)
+                    if ((bool)rowValue)
                     {
                         processor.Process(GenerateInsertDataExpressionForSentEInvoice(rowBusinessEventId, DateTime.Now, rowAppDevKey));
                     }
