@@ -92,7 +92,8 @@ namespace Huxley.DataUpgrader.Tests
 
             file.Upgrader.Upgrade(192);
             file.Execute(@"INSERT INTO JournalLine (JournalTransactionRecordId, AccountRecordId, Amount, AmountForeign, IsCredit, UnitCount) VALUES (1, 4, 10, 0, 0, 2), (1, 4, 20, 0, 0, 3);
-                UPDATE CompanySettings SET ExcludeARLForms = 1");
+                UPDATE CompanySettings SET ExcludeARLForms = 1;
+                INSERT INTO AccountRegister (RecordID, Year, Month, AccountId) VALUES (9, 2014, 6, 4);");
             file.Upgrader.Upgrade(238);
             // 193: August's units on the expense account roll up to its header account's register too.
             Assert.Equal("4:5,8:5", file.Scalar("SELECT group_concat(AccountId || ':' || UnitCount) FROM (SELECT * FROM AccountRegister WHERE UnitCount IS NOT NULL ORDER BY RecordID)"));
@@ -102,7 +103,7 @@ namespace Huxley.DataUpgrader.Tests
             Assert.Equal("GST Balance", file.Scalar("SELECT group_concat(AccountName) FROM Account WHERE AccountName LIKE 'GST%'"));
             Assert.Equal("7,7", file.Scalar("SELECT group_concat(AccountId) FROM (SELECT AccountId FROM AccountBudget UNION ALL SELECT AccountId FROM AccountBalance)"));
             Assert.Equal("GOI:0,GST:1", file.Scalar("SELECT group_concat(Code || ':' || IncludeInGstReturn) FROM (SELECT * FROM TaxCode ORDER BY RecordID)"));
-            // 238: of two register rows for one account and month, the later goes; 198 took account 6's.
+            // 238: of the register rows for one account and month, all but the first go; 198 took account 6's.
             Assert.Equal("1,2,4,5", file.Scalar("SELECT group_concat(RecordID) FROM (SELECT RecordID FROM AccountRegister ORDER BY RecordID)"));
 
             file.Upgrader.Upgrade(289);

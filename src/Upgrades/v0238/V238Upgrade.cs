@@ -5,7 +5,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0238
     [Migration(238)]
     public class V238Upgrade : VersionUpgrade
     {
-        public const string DeleteDuplicateSQLQuery = "DELETE FROM AccountRegister WHERE RecordID in  (SELECT Max(RecordID) FROM AccountRegister GROUP BY Year, Month, AccountId HAVING Count(*) > 1)";
+        public const string DeleteDuplicateSQLQuery = "DELETE FROM AccountRegister WHERE RecordID NOT IN (SELECT Min(RecordID) FROM AccountRegister GROUP BY Year, Month, AccountId)";
         public const string CreateUniqueIndexQuery = "CREATE UNIQUE INDEX [UQ_AccountRegister_AccountID_Year_Month] ON [AccountRegister] ([AccountId] ASC, [Year] ASC, [Month] ASC)";
         public const string UX_AccountRegister_Key = "UQ_AccountRegister_AccountID_Year_Month";
         public const string AccountRegisterTable = "AccountRegister";
