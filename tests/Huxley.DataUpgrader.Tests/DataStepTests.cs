@@ -138,6 +138,9 @@ namespace Huxley.DataUpgrader.Tests
             // 103: internet help for every user; 123: with the file registered for super, funds with a product pay super.
             Assert.Equal(2L, file.Scalar("SELECT COUNT(*) FROM UserPreferences WHERE UseInternetHelp = 1"));
             Assert.Equal("1,0", file.Scalar("SELECT group_concat(IsPaySuperFund) FROM (SELECT IsPaySuperFund FROM SuperannuationFund ORDER BY RecordID)"));
+            // 115: a default form for each of the 28 form types.
+            Assert.Equal(28L, file.Scalar("SELECT COUNT(DISTINCT FormType) FROM CompanyDefaultForm"));
+            Assert.Equal("Plain Paper Receipt", file.Scalar("SELECT FormName FROM CompanyDefaultForm WHERE FormType = 22"));
 
             file.Upgrader.Upgrade(205);
             file.Execute(@"INSERT INTO BankingDetails (RecordID, BankName, BankNumber, AccountName, AccountNumber) VALUES (1, 'Westpac', '030104', 'Acme Ltd', '0012345');

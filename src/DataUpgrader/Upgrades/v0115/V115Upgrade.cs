@@ -95,6 +95,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0115
 		protected override void AlterData()
 		{
 			Execute.Sql("select top(1) * from DbVersionInfo");
+			InjectCompanyDefaultForm();
 		}
 
 		protected override void ApplyConstraints()
