@@ -119,15 +119,13 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0290
                             cashPaymentReceiptEvents.Add(customerPaymentId.Value);
                             customerPaymentToIdMap[recordId] = customerPaymentId.Value;
                         }
-                        else if (linkedRefundId != null)
+                        if (linkedRefundId != null)
                         {
                             linkedRefundIds.Add(linkedRefundId.Value);
                             linkedRefundToIdMap[recordId] = linkedRefundId.Value;
                         }
-                        else
-                        {
-                            otherEventIds.Add(recordId);
-                        }
+
+                        otherEventIds.Add(recordId);
                     }
                 }
             }
@@ -138,7 +136,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0290
             // Batch retrieve parent transaction sources for LinkedRefundId references
             var linkedRefundSources = GetParentTransactionSources(connection, linkedRefundIds);
 
-            // Batch retrieve transaction sources for business event lines (for events without parent references)
+            // Batch retrieve transaction sources for business event lines (for events whose parent references give none)
             var originalEventSources = GetOriginalEventTransactionSources(connection, otherEventIds);
 
             // Now process all the data and build the results

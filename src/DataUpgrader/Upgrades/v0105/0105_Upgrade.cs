@@ -104,7 +104,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0105
             using (var command = connection.CreateCommand())
             {
                 command.CommandText = "INSERT INTO SequenceNumber(LastNumber) VALUES (@LastNumber)";
-                AddParameter(command, "@lastNumber", lastNumber);
+                AddParameter(command, "@LastNumber", lastNumber);
                 command.ExecuteNonQuery();
             }
         }

@@ -34,7 +34,7 @@ public class V132Upgrade : VersionUpgrade
                 var sql = $@"SELECT * FROM BusinessEventLine JOIN BusinessEvent On BusinessEventLine.ParentBusinessEventId = BusinessEvent.RecordId WHERE BusinessEvent.Description = 'GJ000000' AND BusinessEvent.Memo = 'Reversal; End of Year Adjustment' AND BusinessEvent.ReversalBusinessEventId = {busEvtId}";
                 var reversalLines = processor.Read(sql);
                 {
-                    if (reversalLines.Tables.Count == 0)
+                    if (reversalLines.Tables[0].Rows.Count == 0)
                     {
                         throw new DataException("Could not find Rollback Financial Year lines for recreation of missing Eofy Adjustment lines");
                     }

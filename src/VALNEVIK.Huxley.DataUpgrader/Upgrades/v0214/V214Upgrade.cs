@@ -74,11 +74,11 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0214
             foreach (var rowsByBusinessEvents in dataRowsByBusinessEventId)
             {
                 int currentBusinessEventId = rowsByBusinessEvents.Key;
+                var sentEventCreated = false;
 
                 foreach (var e in rowsByBusinessEvents.Value.Select((value, index) => new { value, index }))
                 {
                     var currentRow = e.value;
-                    var currentIndex = e.index;
                     try
                     {
                         var valueString = currentRow["ValueString"];
@@ -89,9 +89,10 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0214
                         var devKey = currentRowValueString[1];
 
                         // Create first event signaling eInvoice has been sent
-                        if (currentIndex == 0)
+                        if (!sentEventCreated)
                         {
                             processor.Process(GenerateInsertDataExpressionForSentEInvoice(currentBusinessEventId, dateOccurred.AddDays(-1), devKey));
+                            sentEventCreated = true;
                         }
 
                         InsertDataExpression expression = new InsertDataExpressionBuilder()
