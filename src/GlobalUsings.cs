@@ -1,4 +1,4 @@
-// The usings that the file-scoped upgrades (DataUpgrader/Upgrades/v0122–v0137) take for granted.
+// The usings that the file-scoped upgrades (Upgrades/v0122–v0137) take for granted.
 global using System;
 global using System.Collections.Generic;
 global using System.Linq;
