@@ -55,7 +55,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0070
             Create.Table(RoleTable)
                 .WithCommonColumns()
                 .WithColumn(IsSystemColumn).AsBoolean().NotNullable()
-                .WithColumn(NameColumn).AsString(255).Nullable()
+                .WithColumn(NameColumn).AsString(Default_String_Size).Nullable()
                 .WithColumn(DescriptionColumn).AsString(Default_Memo_Size).Nullable();
 
             // user audit columns
@@ -63,7 +63,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0070
                 .WithCommonColumns()
                 .WithColumn(DateOccurredColumn).AsDateTime().NotNullable()
                 .WithColumn(UserIdColumn).AsInt32().Nullable()
-                .WithColumn(UserNameColumn).AsString(255).Nullable()
+                .WithColumn(UserNameColumn).AsString(Default_String_Size).Nullable()
                 .WithColumn(EventTypeColumn).AsInt32().NotNullable()
                 .WithColumn(SessionIdColumn).AsGuid().NotNullable()
                 .WithColumn(RowIntegrityColumn).AsCustom(Binary_Column_32_Bytes).NotNullable();

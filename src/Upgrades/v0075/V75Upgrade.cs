@@ -13,7 +13,7 @@ public class V75Upgrade : VersionUpgrade
     protected override void AddNewSchema()
     {
         Alter.Table( Db_Table_User )
-             .AddColumn( Db_Column_EmailAddress ).AsString( 255 )
+             .AddColumn( Db_Column_EmailAddress ).AsString( Default_String_Size )
              .Nullable();
     }
 

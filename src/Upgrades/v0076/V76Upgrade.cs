@@ -15,7 +15,7 @@ public class V76Upgrade : VersionUpgrade
     {
         Create.Table( Db_Table_SavedSelectedItem )
               .WithCommonColumns()
-              .WithColumn( Db_Column_Name ).AsString( 255 ).NotNullable()
+              .WithColumn( Db_Column_Name ).AsString( Default_String_Size ).NotNullable()
               .WithColumn( Db_Column_SelectedItemId ).AsInt32().NotNullable();
     }
 

@@ -26,7 +26,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0078
                     .NotNullable()
                     .WithDefaultValue(false)
                 .AddColumn(Db_Column_ABNNumber)
-                    .AsString(255)
+                    .AsString(Default_String_Size)
                     .Nullable();
 
             Alter.Table(Db_Table_SupplierBuyingDetails)

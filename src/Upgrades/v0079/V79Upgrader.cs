@@ -139,7 +139,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0079
             Create.Table(Db_Table_Bank)
                 .WithCommonColumns()
                 .WithColumn(Db_Column_Bank_Code).AsString(10).NotNullable()
-                .WithColumn(Db_Column_Bank_Name).AsString(255).NotNullable()
+                .WithColumn(Db_Column_Bank_Name).AsString(Default_String_Size).NotNullable()
                 .WithColumn(Db_Column_Bank_IsActive).AsBoolean().NotNullable();
 
             Create.Index(string.Format("IX_{0}_{1}", Db_Table_Bank, Db_Column_Bank_Code))
@@ -154,14 +154,14 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0079
                 .WithCommonColumns()
                 .WithColumn(Db_Column_BankFeedAccount_AccountId).AsInt32().Nullable()
                 .WithColumn(Db_Column_BankFeedAccount_BankId).AsInt32().Nullable()
-                .WithColumn(Db_Column_BankFeedAccount_TranslatorAccountId).AsString(255).Nullable()
-                .WithColumn(Db_Column_BankFeedAccount_BankAccountName).AsString(255).Nullable()
-                .WithColumn(Db_Column_BankFeedAccount_BankNumber).AsString(255).Nullable()
-                .WithColumn(Db_Column_BankFeedAccount_BankAccountNumber).AsString(255).Nullable()
-                .WithColumn(Db_Column_BankFeedAccount_BankAccountType).AsString(255).Nullable()
-                .WithColumn(Db_Column_BankFeedAccount_BankCurrencyCode).AsString(255).Nullable()
+                .WithColumn(Db_Column_BankFeedAccount_TranslatorAccountId).AsString(Default_String_Size).Nullable()
+                .WithColumn(Db_Column_BankFeedAccount_BankAccountName).AsString(Default_String_Size).Nullable()
+                .WithColumn(Db_Column_BankFeedAccount_BankNumber).AsString(Default_String_Size).Nullable()
+                .WithColumn(Db_Column_BankFeedAccount_BankAccountNumber).AsString(Default_String_Size).Nullable()
+                .WithColumn(Db_Column_BankFeedAccount_BankAccountType).AsString(Default_String_Size).Nullable()
+                .WithColumn(Db_Column_BankFeedAccount_BankCurrencyCode).AsString(Default_String_Size).Nullable()
                 .WithColumn(Db_Column_BankFeedAccount_BankAccountFieldPartiallyHeld).AsBoolean().Nullable()
-                .WithColumn(Db_Column_BankFeedAccount_RegistrationStatus).AsString(255).Nullable()
+                .WithColumn(Db_Column_BankFeedAccount_RegistrationStatus).AsString(Default_String_Size).Nullable()
                 .WithColumn(Db_Column_BankFeedAccount_RegistrationStatusLastUpdate).AsDateTime().Nullable();
 
             Create.Index(string.Format("IX_{0}_{1}", Db_Table_BankFeedAccount, Db_Column_BankFeedAccount_AccountId))
@@ -188,9 +188,9 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0079
 
             Create.Table(Db_Table_BankFeedRule)
                 .WithCommonColumns()
-                .WithColumn(Db_Column_BankFeedRule_Name).AsString(255).NotNullable()
+                .WithColumn(Db_Column_BankFeedRule_Name).AsString(Default_String_Size).NotNullable()
                 .WithColumn(Db_Column_BankFeedRule_RuleType).AsInt32().NotNullable()
-                .WithColumn(Db_Column_BankFeedRule_Memo).AsString(255).Nullable()
+                .WithColumn(Db_Column_BankFeedRule_Memo).AsString(Default_String_Size).Nullable()
                 .WithColumn(Db_Column_BankFeedRule_CardId).AsInt32().Nullable()
                 .WithColumn(Db_Column_BankFeedRule_CategoryId).AsInt32().Nullable()
                 .WithColumn(Db_Column_BankFeedRule_IsActive).AsBoolean().NotNullable()
@@ -250,7 +250,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0079
                 .WithColumn(Db_Column_BankFeedRuleCondition_BankFeedRuleId).AsInt32().NotNullable()
                 .WithColumn(Db_Column_BankFeedRuleCondition_CriteriaField).AsInt32().NotNullable()
                 .WithColumn(Db_Column_BankFeedRuleCondition_CriteriaMatch).AsInt32().NotNullable()
-                .WithColumn(Db_Column_BankFeedRuleCondition_CriteriaValue).AsString(255).NotNullable();
+                .WithColumn(Db_Column_BankFeedRuleCondition_CriteriaValue).AsString(Default_String_Size).NotNullable();
 
             Create.Index(string.Format("IX_{0}_{1}", Db_Table_BankFeedRuleCondition, Db_Column_BankFeedRuleCondition_BankFeedRuleId))
                 .OnTable(Db_Table_BankFeedRuleCondition)
@@ -259,18 +259,18 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0079
             Create.Table(Db_Table_BankFeedTransaction)
                 .WithCommonColumns()
                 .WithColumn(Db_Column_BankFeedTransaction_BankFeedEventId).AsInt32().NotNullable()
-                .WithColumn(Db_Column_BankFeedTransaction_TranslatorTransactionId).AsString(255).Nullable()
+                .WithColumn(Db_Column_BankFeedTransaction_TranslatorTransactionId).AsString(Default_String_Size).Nullable()
                 .WithColumn(Db_Column_BankFeedTransaction_TransactionCode).AsInt32().Nullable()
                 .WithColumn(Db_Column_BankFeedTransaction_Date).AsDateTime().NotNullable()
                 .WithColumn(Db_Column_BankFeedTransaction_Amount).AsDecimal(19, 6).NotNullable()
                 .WithColumn(Db_Column_BankFeedTransaction_IsCredit).AsBoolean().NotNullable()
-                .WithColumn(Db_Column_BankFeedTransaction_OtherParty).AsString(255).Nullable()
-                .WithColumn(Db_Column_BankFeedTransaction_Reference).AsString(255).Nullable()
-                .WithColumn(Db_Column_BankFeedTransaction_Analysis).AsString(255).Nullable()
-                .WithColumn(Db_Column_BankFeedTransaction_Particulars).AsString(255).Nullable()
-                .WithColumn(Db_Column_BankFeedTransaction_Description).AsString(255).Nullable()
+                .WithColumn(Db_Column_BankFeedTransaction_OtherParty).AsString(Default_String_Size).Nullable()
+                .WithColumn(Db_Column_BankFeedTransaction_Reference).AsString(Default_String_Size).Nullable()
+                .WithColumn(Db_Column_BankFeedTransaction_Analysis).AsString(Default_String_Size).Nullable()
+                .WithColumn(Db_Column_BankFeedTransaction_Particulars).AsString(Default_String_Size).Nullable()
+                .WithColumn(Db_Column_BankFeedTransaction_Description).AsString(Default_String_Size).Nullable()
                 .WithColumn(Db_Column_BankFeedTransaction_Status).AsInt32().NotNullable()
-                .WithColumn(Db_Column_BankFeedTransaction_Note).AsString(255).Nullable();
+                .WithColumn(Db_Column_BankFeedTransaction_Note).AsString(Default_String_Size).Nullable();
 
             Create.Index(string.Format("IX_{0}_{1}_{2}", Db_Table_BankFeedTransaction, Db_Table_JournalLine_Amount, Db_Table_JournalLine_IsCredit))
                 .OnTable(Db_Table_BankFeedTransaction)

@@ -17,7 +17,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0082
 			Alter.Table(BankFeedEventTableName).AlterColumn("AccruedDebitInterest").AsDecimal(19, 2).Nullable();
 			Alter.Table(BankFeedEventTableName).AddColumn("ClosingBalanceAmount").AsDecimal(19, 2).Nullable();
 			Alter.Table(BankFeedRuleAllocationTableName).AddColumn("UseDefaultTaxCode").AsBoolean().NotNullable().WithDefaultValue(true);
-			Alter.Table(BankFeedTransactionTableName).AddColumn("TextField").AsString(255).Nullable();
+			Alter.Table(BankFeedTransactionTableName).AddColumn("TextField").AsString(Default_String_Size).Nullable();
 			Alter.Table(BusinessEventTableName).AddColumn("BFCreationRuleId").AsInt32().Nullable();
 		}
 

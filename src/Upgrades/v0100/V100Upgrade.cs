@@ -32,8 +32,8 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0100
                 .AddColumn(RegisteredForSuperColumn).AsBoolean().NotNullable().WithDefaultValue(false);
 
             Alter.Table(SuperannuationFundTable)
-                .AddColumn(SuperProductName).AsString(255).Nullable()
-                .AddColumn(SuperProductId).AsString(255).Nullable();
+                .AddColumn(SuperProductName).AsString(Default_String_Size).Nullable()
+                .AddColumn(SuperProductId).AsString(Default_String_Size).Nullable();
             Create.Table(SuperPortalEventInfoTable).WithCommonColumns()
                 .WithColumn(SuperBatchId).AsString(Default_Memo_Size).Nullable()
                 .WithColumn(BusinessEventId).AsInt32().NotNullable()

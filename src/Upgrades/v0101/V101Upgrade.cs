@@ -54,7 +54,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0101
         private void ModifyUserTable()
         {
             Alter.Table(DbTableUser)
-                .AddColumn("MydotIdentity").AsString(255).Nullable();
+                .AddColumn("MydotIdentity").AsString(Default_String_Size).Nullable();
             Create.Index($"IX_{DbTableUser}_MydotIdentity")
                 .OnTable(DbTableUser)
                 .OnColumn("MydotIdentity").Ascending()

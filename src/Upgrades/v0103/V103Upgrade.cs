@@ -34,7 +34,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0103
 
         private void ModifyDbVersionInfoTable()
         {
-            Alter.Table("DbVersionInfo").AddColumn("ProductVersion").AsString(255).Nullable();
+            Alter.Table("DbVersionInfo").AddColumn("ProductVersion").AsString(Default_String_Size).Nullable();
         }
     }
 }

@@ -28,7 +28,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0113
 
 		protected override void AddNewSchema()
 		{
-			Alter.Table(SuperFundsTable).AddColumn(SuperProductAbnColumn).AsString(255).Nullable();
+			Alter.Table(SuperFundsTable).AddColumn(SuperProductAbnColumn).AsString(Default_String_Size).Nullable();
 		}
 
 		protected override void AlterData()

@@ -78,13 +78,13 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0115
 
 			Create.Table(CompanyDefaultFormTable).WithCommonColumns()
 					.WithColumn(FormTypeColumn).AsInt32().NotNullable().WithDefaultValue(0)
-					.WithColumn(FormNameColumn).AsString(255).NotNullable().WithDefaultValue("");
+					.WithColumn(FormNameColumn).AsString(Default_String_Size).NotNullable().WithDefaultValue("");
 
 			Create.Table(CompanySendEmailProfileTable).WithCommonColumns()
-					.WithColumn(FromNameColumn).AsString(255).NotNullable().WithDefaultValue("")
-					.WithColumn(ReplyToEmailColumn).AsString(255).NotNullable().WithDefaultValue("")
+					.WithColumn(FromNameColumn).AsString(Default_String_Size).NotNullable().WithDefaultValue("")
+					.WithColumn(ReplyToEmailColumn).AsString(Default_String_Size).NotNullable().WithDefaultValue("")
 					.WithColumn(CCMeColumn).AsBoolean().NotNullable().WithDefaultValue(false)
-					.WithColumn(CCToEmailColumn).AsString(255).NotNullable().WithDefaultValue("")
+					.WithColumn(CCToEmailColumn).AsString(Default_String_Size).NotNullable().WithDefaultValue("")
 					.WithColumn(SendEmailOptionColumn).AsInt32().NotNullable().WithDefaultValue(0);
 
 			AddIndex(CompanySendEmailProfileTable, DbColumnChgCtr).Descending();

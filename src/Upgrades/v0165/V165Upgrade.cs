@@ -27,7 +27,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0165
 
         protected override void AddNewSchema()
         {
-            FluentMigrator.Builders.IColumnOptionSyntax<IAlterTableColumnOptionOrAddColumnOrAlterColumnSyntax, IAlterTableColumnOptionOrAddColumnOrAlterColumnOrForeignKeyCascadeSyntax> columnSyntax = Alter.Table(TableAccount).AddColumn(ColumnIdentifier).AsString(255).NotNullable();
+            FluentMigrator.Builders.IColumnOptionSyntax<IAlterTableColumnOptionOrAddColumnOrAlterColumnSyntax, IAlterTableColumnOptionOrAddColumnOrAlterColumnOrForeignKeyCascadeSyntax> columnSyntax = Alter.Table(TableAccount).AddColumn(ColumnIdentifier).AsString(Default_String_Size).NotNullable();
             columnSyntax.WithDefaultValue("");
 
             // Add new indices

@@ -52,7 +52,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0181
             // CompanyImages
             Create.Table(CompanyImagesTable)
                 .WithCommonColumns()
-                .WithColumn(TypeColumn).AsString(255).WithDefaultValue("").Nullable()
+                .WithColumn(TypeColumn).AsString(Default_String_Size).WithDefaultValue("").Nullable()
                 .WithColumn(IsDefaultColumn).AsBoolean().WithDefaultValue(0).NotNullable()
                 .WithColumn(ImageColumn).AsCustom("image").Nullable();
 
@@ -60,14 +60,14 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0181
             Create.Table(FormTemplateSettingsTable)
                 .WithCommonColumns()
                 .WithColumn(BusinessDetailsOptionsColumn).AsString(2000).WithDefaultValue("").Nullable()
-                .WithColumn(FeatureColourColumn).AsString(255).WithDefaultValue("").Nullable()
-                .WithColumn(HeaderTextColourColumn).AsString(255).WithDefaultValue("").Nullable()
-                .WithColumn(LayoutTypeColumn).AsString(255).WithDefaultValue("").Nullable()
+                .WithColumn(FeatureColourColumn).AsString(Default_String_Size).WithDefaultValue("").Nullable()
+                .WithColumn(HeaderTextColourColumn).AsString(Default_String_Size).WithDefaultValue("").Nullable()
+                .WithColumn(LayoutTypeColumn).AsString(Default_String_Size).WithDefaultValue("").Nullable()
                 .WithColumn(LogoPlacementLeftColumn).AsBoolean().WithDefaultValue(false).NotNullable()
                 .WithColumn(LogoSizeColumn).AsInt32().WithDefaultValue(0).NotNullable()
                 .WithColumn(SetAsDefaultColumn).AsBoolean().WithDefaultValue(false).NotNullable()
-                .WithColumn(TemplateNameColumn).AsString(255).WithDefaultValue("").Nullable()
-                .WithColumn(ThemeColumn).AsString(255).WithDefaultValue("").Nullable()
+                .WithColumn(TemplateNameColumn).AsString(Default_String_Size).WithDefaultValue("").Nullable()
+                .WithColumn(ThemeColumn).AsString(Default_String_Size).WithDefaultValue("").Nullable()
                 .WithColumn(UseAddressEnvelopePositionColumn).AsBoolean().WithDefaultValue(false).NotNullable()
                 .WithColumn(UseCustomHeaderColumn).AsBoolean().WithDefaultValue(false).NotNullable()
                 .WithColumn(CompanyImageIdColumn).AsInt32().WithDefaultValue(0).Nullable();

@@ -59,10 +59,10 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0186
             Alter.Table(CompanyPreferencesTable).AddColumn(AutoAllocateBankFeedInvoiceBillColumn).AsBoolean().NotNullable().WithDefaultValue(false);
 
             //S107 - CompanyPreferences - Allow the company to configure the default layout type for their header.
-            Alter.Table(CompanyPreferencesTable).AddColumn(DefaultLayoutColumn).AsString(255).WithDefaultValue("Items and Services").Nullable();
+            Alter.Table(CompanyPreferencesTable).AddColumn(DefaultLayoutColumn).AsString(Default_String_Size).WithDefaultValue("Items and Services").Nullable();
 
             //S110 - payment details changed on the banking details instead
-            Alter.Table(BankingDetailsTable).AddColumn(BankNameColumn).AsString(255).Nullable();
+            Alter.Table(BankingDetailsTable).AddColumn(BankNameColumn).AsString(Default_String_Size).Nullable();
 
             Create.Table(FormPaymentSettingsTable)
                     .WithCommonColumns()
@@ -76,7 +76,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0186
             Create.Table(BankFeedImportInformationTable)
                     .WithCommonColumns()
                 .WithColumn(BankFeedEventIdColumn).AsInt32().NotNullable()
-                .WithColumn(FileNameColumn).AsString(255).NotNullable()
+                .WithColumn(FileNameColumn).AsString(Default_String_Size).NotNullable()
                 .WithColumn(UserIdColumn).AsInt32().NotNullable()
                 .WithColumn(FirstTransactionDateColumn).AsDateTime().NotNullable()
                 .WithColumn(LastTransactionDateColumn).AsDateTime().NotNullable()
@@ -87,7 +87,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0186
 
             //S107 - Add columns for default so we can flag specific layout types as default
             Alter.Table(FormTemplateSettingsTable).AddColumn(IsDefaultColumn).AsBoolean().WithDefaultValue(false).NotNullable();
-            Alter.Table(FormTemplateSettingsTable).AddColumn(HeaderBusinessStyleColumn).AsString(255).WithDefaultValue("").Nullable();
+            Alter.Table(FormTemplateSettingsTable).AddColumn(HeaderBusinessStyleColumn).AsString(Default_String_Size).WithDefaultValue("").Nullable();
             Alter.Table(FormTemplateSettingsTable).AddColumn(IsEditableColumn).AsBoolean().WithDefaultValue(false).NotNullable(); // allow edits
 
         }

@@ -18,7 +18,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0190
         {
             this.Alter.Table(SequenceNumberTable)
                 .AddColumn(LastReferenceIdColumn)
-                .AsString(255)
+                .AsString(Default_String_Size)
                 .Nullable();
         }
 

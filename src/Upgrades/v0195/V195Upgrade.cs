@@ -14,7 +14,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0195
 
         protected override void AddNewSchema()
         {
-            this.Alter.Table(ActivitySlipTable).AlterColumn(IdentifierColumn).AsString(255).Nullable();
+            this.Alter.Table(ActivitySlipTable).AlterColumn(IdentifierColumn).AsString(Default_String_Size).Nullable();
         }
 
         protected override void AlterData()

@@ -35,9 +35,9 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0211
                   .WithCommonColumns()
                   .WithColumn(ColumnBusinessEventId).AsInt32().NotNullable()
                   .WithColumn(ColumnDateOccurred).AsDateTime().NotNullable()
-                  .WithColumn(ColumnAPPDevKey).AsString(255).NotNullable()
-                  .WithColumn(ColumnStatusCode).AsString(255).NotNullable()
-                  .WithColumn(ColumnResponseCode).AsString(255).Nullable()
+                  .WithColumn(ColumnAPPDevKey).AsString(Default_String_Size).NotNullable()
+                  .WithColumn(ColumnStatusCode).AsString(Default_String_Size).NotNullable()
+                  .WithColumn(ColumnResponseCode).AsString(Default_String_Size).Nullable()
                   .WithColumn(ColumnResponseReason).AsString(2000).Nullable()
                   ;
 

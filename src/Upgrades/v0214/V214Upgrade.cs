@@ -28,7 +28,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0214
         protected override void AddNewSchema()
         {
             Alter.Table(TablePayrollCategory)
-                .AddColumn(ColumnPayslipName).AsString(255).Nullable();
+                .AddColumn(ColumnPayslipName).AsString(Default_String_Size).Nullable();
         }
 
         /// <summary>

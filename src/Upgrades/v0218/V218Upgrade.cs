@@ -33,7 +33,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0218
                 .AddColumn(ColumnIsAdjustment).AsBoolean().NotNullable().WithDefaultValue(false);
 
             Alter.Table(TableEmployeePayrollDetails)
-                .AddColumn(ColumnOriginCountry).AsString(255).Nullable().WithDefaultValue("");
+                .AddColumn(ColumnOriginCountry).AsString(Default_String_Size).Nullable().WithDefaultValue("");
             Alter.Table(TableEmployeePayrollDetails)
                 .AddColumn(ColumnStpEmploymentBasis).AsInt32().Nullable();
 

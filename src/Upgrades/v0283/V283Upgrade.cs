@@ -16,7 +16,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0283
                 .AddColumn(BankAccountTypeColumnName).AsInt32().WithDefaultValue(0);
 
             Alter.Table(BankingDetailsTableName)
-                .AddColumn(FinancialInstitutionNameColumnName).AsString(255).Nullable();
+                .AddColumn(FinancialInstitutionNameColumnName).AsString(Default_String_Size).Nullable();
         }
 
         protected override void AlterData()

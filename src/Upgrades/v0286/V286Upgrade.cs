@@ -88,11 +88,11 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0286
                 .WithColumn(CachedTaxAmountForeignColumnName).AsDecimal(19, 6).Nullable()
                 .WithColumn(CommentColumnName).AsString(2000).Nullable()
                 .WithColumn(DateOccurredColumnName).AsDateTime().WithDefaultValue(SystemMethods.CurrentDateTime)
-                .WithColumn(DescriptionColumnName).AsString(255).Nullable()
+                .WithColumn(DescriptionColumnName).AsString(Default_String_Size).Nullable()
                 .WithColumn(DraftStateColumnName).AsInt16().WithDefaultValue(0).NotNullable()
-                .WithColumn(MemoColumnName).AsString(255).Nullable()
+                .WithColumn(MemoColumnName).AsString(Default_String_Size).Nullable()
                 .WithColumn(OnlinePaymentMethodColumnName).AsInt32().Nullable()
-                .WithColumn(ReferenceForCardColumnName).AsString(255).Nullable()
+                .WithColumn(ReferenceForCardColumnName).AsString(Default_String_Size).Nullable()
                 .WithColumn(TaxablePaymentsReportingColumnName).AsByte().Nullable()
                 .WithColumn(TypeColumnName).AsInt32().NotNullable();
 
@@ -248,14 +248,14 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0286
             Create.Table(DraftEntityPropertyTableName)
                 .WithCommonColumns()
                 .WithColumn(DraftEntityIdColumnName).AsInt32().Nullable()
-                .WithColumn(NameColumnName).AsString(255).Nullable()
+                .WithColumn(NameColumnName).AsString(Default_String_Size).Nullable()
                 .WithColumn(TypeColumnName).AsInt32().NotNullable()
                 .WithColumn(ValueLongColumnName).AsInt64().Nullable()
                 .WithColumn(ValueBoolColumnName).AsByte().Nullable()
                 .WithColumn(ValueDateTimeColumnName).AsDateTime().Nullable()
                 .WithColumn(ValueFloatColumnName).AsFloat().Nullable()
                 .WithColumn(ValueIntColumnName).AsInt32().Nullable()
-                .WithColumn(ValueStringColumnName).AsString(255).Nullable();
+                .WithColumn(ValueStringColumnName).AsString(Default_String_Size).Nullable();
 
             Create.Index("IX_DraftEntityProperty_DraftEntityId_Name")
                 .OnTable(DraftEntityPropertyTableName)

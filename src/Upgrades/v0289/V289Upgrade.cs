@@ -18,7 +18,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0289
                 .AddColumn(EnablePayIdColumn).AsBoolean().NotNullable().WithDefaultValue(false);
 
             Alter.Table(FormPaymentSettingsTable)
-                .AddColumn(PayIdValueColumn).AsString(255).Nullable();
+                .AddColumn(PayIdValueColumn).AsString(Default_String_Size).Nullable();
 
             Alter.Table(FormPaymentSettingsTable)
                 .AddColumn(PayIdTypeEnumColumn).AsInt32().NotNullable().WithDefaultValue(0);

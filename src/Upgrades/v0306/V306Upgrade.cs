@@ -35,7 +35,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0306
                 .WithColumn(ReceivedAmountColumn).AsDecimal(19, 6).NotNullable().WithDefaultValue(0)
                 .WithColumn(DueDateColumn).AsDateTime().Nullable()
                 .WithColumn(StatusColumn).AsInt32().NotNullable().WithDefaultValue(0)
-                .WithColumn(DescriptionColumn).AsString(255).Nullable();
+                .WithColumn(DescriptionColumn).AsString(Default_String_Size).Nullable();
 
             Create.Index(IX_InvoicePaymentSchedule_ChangeCtr)
                 .OnTable(InvoicePaymentScheduleTable)
