@@ -96,8 +96,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.V0169
                                                  WHERE TaxTransactionId = {0}";
 
             var taxTransactionComponents = string.Format(query, taxTransactionId);
-            var results = processor.ExecuteQuery<TaxTransactionComponent>(taxTransactionComponents);
-            return results;
+            return processor.ExecuteQuery<TaxTransactionComponent>(taxTransactionComponents);
         }
     }
 }

@@ -176,9 +176,9 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0070
                 RowIntegrity = new byte[1]
             };
 
-            var insertDataExpression = ((InsertDataExpressionBuilder)new InsertDataExpressionBuilder()
+            var insertDataExpression = new InsertDataExpressionBuilder()
                 .IntoTable(UserAuditTable)
-                .Row(newUserAudit)).Expression;
+                .Row(newUserAudit).Expression;
 
             processor.Process(insertDataExpression);
         }
@@ -191,9 +191,9 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0070
         /// <param name="adminRoleRecordId">the admin role record id</param>
         static void InsertUserRoleRecord(IMigrationProcessor processor, int adminRecordId, int adminRoleRecordId)
         {
-            var insertDataExpression = ((InsertDataExpressionBuilder)new InsertDataExpressionBuilder()
+            var insertDataExpression = new InsertDataExpressionBuilder()
                 .IntoTable(UserRoleTable)
-                .Row(new {UserId = adminRecordId, RoleId = adminRoleRecordId }))
+                .Row(new {UserId = adminRecordId, RoleId = adminRoleRecordId })
                 .Expression;
 
             processor.Process(insertDataExpression);
@@ -213,7 +213,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0070
 
             var data = processor.Process(sqlStatement);
 
-            return ((dynamic)data.First()).RecordId;
+            return data.First().RecordId;
         }
 
         /// <summary>

@@ -184,14 +184,14 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0089
             IMigrationProcessor processor,
             int electronicReportingSpecificationDataTemplateId)
         {
-            var insertERSExpression = ((InsertDataExpressionBuilder)new InsertDataExpressionBuilder()
+            var insertERSExpression = new InsertDataExpressionBuilder()
                 .IntoTable(ElectronicReportingSpecificationTable)
                 .Row(new
                 {
                     Version = NewERSVersionNumber,
                     EffectiveDate = ErsVersion11EffectiveDate,
                     ElectronicReportingSpecificationDataTemplateId = electronicReportingSpecificationDataTemplateId,
-                }))
+                })
                 .Expression;
 
             processor.Process(insertERSExpression);

@@ -62,9 +62,9 @@ public class V132Upgrade : VersionUpgrade
             Type = rollbackLine["Type"],
         };
 
-        var expression = ((InsertDataExpressionBuilder)new InsertDataExpressionBuilder()
+        var expression = new InsertDataExpressionBuilder()
             .IntoTable("BusinessEventLine")
-            .Row(insert))
+            .Row(insert)
             .Expression;
         processor.Process(expression);
     }

@@ -40,9 +40,9 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0143
                     DisplayOrder = 5
                 };
 
-                var insertExpression = ((InsertDataExpressionBuilder)new InsertDataExpressionBuilder()
+                var insertExpression = new InsertDataExpressionBuilder()
                     .IntoTable(ReportablePaymentSummaryFieldTable)
-                    .Row(insertValues))
+                    .Row(insertValues)
                     .Expression;
                 processor.Process(insertExpression);
             }

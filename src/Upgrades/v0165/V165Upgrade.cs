@@ -1,7 +1,6 @@
 namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0165
 {
     using FluentMigrator;
-    using FluentMigrator.Builders.Alter.Table;
     using System.Data;
 
     [Migration(165)]
@@ -27,8 +26,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0165
 
         protected override void AddNewSchema()
         {
-            FluentMigrator.Builders.IColumnOptionSyntax<IAlterTableColumnOptionOrAddColumnOrAlterColumnSyntax, IAlterTableColumnOptionOrAddColumnOrAlterColumnOrForeignKeyCascadeSyntax> columnSyntax = Alter.Table(TableAccount).AddColumn(ColumnIdentifier).AsString(Default_String_Size).NotNullable();
-            columnSyntax.WithDefaultValue("");
+            Alter.Table(TableAccount).AddColumn(ColumnIdentifier).AsString(Default_String_Size).NotNullable().WithDefaultValue("");
 
             // Add new indices
             Create.Index(IndexBusinessEventDateOccurredAndType)

@@ -76,7 +76,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0276
         {
             //Counting on DefaultAccountId column to be a GUID as it should be going forward.
             var insertDataExpression =
-                ((InsertDataExpressionBuilder) new InsertDataExpressionBuilder()
+                new InsertDataExpressionBuilder()
                     .IntoTable(TableNameCompanyDefaultAccount)
                     .Row(new
                     {
@@ -85,7 +85,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0276
                         AccountId = (int?) null,
                         IsAutoGenerateCostOfSales = false,
                         LastModified = DateTime.UtcNow
-                    })).Expression;
+                    }).Expression;
             processor.Process(insertDataExpression);
         }
     }
