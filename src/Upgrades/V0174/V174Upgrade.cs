@@ -16,7 +16,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.V0174
         public const string RecordIdColumn = "RecordId";
         public const string RuleTypeColumn = "RuleType";
 
-        private const string SpendMoneyRuleWIthSupplierQuery = @"SELECT Q2.TaxablePaymentsReporting as TaxablePaymentsReporting,
+        private const string SpendMoneyRuleWithSupplierQuery = @"SELECT Q2.TaxablePaymentsReporting as TaxablePaymentsReporting,
                                                                 Q1.RecordId as RecordId
                                                                 FROM BankFeedRule Q1,
                                                                 (SELECT SupplierId, TaxablePaymentsReporting FROM SupplierBuyingDetails) Q2
@@ -62,7 +62,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.V0174
 
         private static void UpdateTaxablePaymentReporting(IMigrationProcessor processor)
         {
-            foreach (System.Data.DataRow data in processor.Read(SpendMoneyRuleWIthSupplierQuery).Tables[0].Rows)
+            foreach (System.Data.DataRow data in processor.Read(SpendMoneyRuleWithSupplierQuery).Tables[0].Rows)
             {
                 List<KeyValuePair<string, object>> update = new List<KeyValuePair<string, object>>
                 {

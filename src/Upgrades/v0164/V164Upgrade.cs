@@ -107,10 +107,10 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0164
                 int foreignCurrencyId = accountBalanceForeign.ForeignCurrencyId;
 
                 var journalLines = allJournalLines.Where(j => j.AccountRecordId == accountId && j.ForeignCurrencyId == foreignCurrencyId);
-                foreach (var jounalLine in journalLines)
+                foreach (var journalLine in journalLines)
                 {
-                    decimal amount = jounalLine.AccountRecordId == tradeCreditorsAccountRecordId ? jounalLine.Amount : -jounalLine.Amount;
-                    accountBalanceForeign.CurrentBalanceLocal += jounalLine.IsCredit ? amount : -amount;
+                    decimal amount = journalLine.AccountRecordId == tradeCreditorsAccountRecordId ? journalLine.Amount : -journalLine.Amount;
+                    accountBalanceForeign.CurrentBalanceLocal += journalLine.IsCredit ? amount : -amount;
                 }
 
                 processor.Process(new UpdateDataExpression

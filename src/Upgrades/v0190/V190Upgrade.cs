@@ -45,14 +45,14 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0190
                                 INNER JOIN IdentifierSequence
                                 ON SequenceNumber.RecordId = IdentifierSequence.SequenceNumberId";
 
-            var sequenceNmberQueryResult = processor.ExecuteQuery<SequenceNumber>(sequenceNumberQuery).ToList();
+            var sequenceNumberQueryResult = processor.ExecuteQuery<SequenceNumber>(sequenceNumberQuery).ToList();
 
-            if (!sequenceNmberQueryResult.Any())
+            if (!sequenceNumberQueryResult.Any())
             {
                 return;
             }
 
-            foreach (var sequenceNumber in sequenceNmberQueryResult)
+            foreach (var sequenceNumber in sequenceNumberQueryResult)
             {
                 processor.Process(new FluentMigrator.Expressions.UpdateDataExpression
                 {

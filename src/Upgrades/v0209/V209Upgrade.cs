@@ -49,11 +49,11 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0209
 
         private static string SelectCompanyName(IMigrationProcessor processor)
         {
-            SelectDataExpression selecter = new SelectDataExpressionBuilder()
+            SelectDataExpression selector = new SelectDataExpressionBuilder()
                                      .Column(ColumnCompanyName)
                                      .From(TableCompanyInfo)
                 .ToExpression();
-            IEnumerable<object> rows = processor.Process(selecter);
+            IEnumerable<object> rows = processor.Process(selector);
             return rows.Any() ? (string)((dynamic)rows.First()).CompanyName : "";
         }
 
