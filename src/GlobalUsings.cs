@@ -6,6 +6,3 @@ global using FluentMigrator;
 global using FluentMigrator.Expressions;
 global using FluentMigrator.Builders.Select;
 global using FluentMigrator.Builders.Update;
-
-// The fork's name for the index syntax that takes more key columns, included columns and options.
-global using ICreateIndexOnColumnWithOptionsSyntax = FluentMigrator.Builders.Create.Index.ICreateIndexMoreColumnOptionsSyntax;

@@ -64,7 +64,7 @@ namespace VALNEVIK.Huxley.DataUpgrader.Upgrades.v0240
                 .Include(ColumnAmountForeign);
 
             Delete.Index(IndexBusinessEventTypeDateOccurred).IfExists().OnTable(BusinessEventTable);
-            ICreateIndexOnColumnWithOptionsSyntax businessEventIndex = Create.Index(IndexBusinessEventTypeDateOccurred).OnTable(BusinessEventTable)
+            ICreateIndexMoreColumnOptionsSyntax businessEventIndex = Create.Index(IndexBusinessEventTypeDateOccurred).OnTable(BusinessEventTable)
             .OnColumn(ColumnDateOccurred).Ascending()
             .OnColumn(ColumnType).Ascending();
             if (IsSqlCe)
